@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace FentaVex.Mobile.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DiscoverPage : ContentPage
+    {
+        public DiscoverPage()
+        {
+            // Loads the compiled XAML; Prism's ViewModelLocator attaches the view model.
+            InitializeComponent();
+        }
+    }
+}
