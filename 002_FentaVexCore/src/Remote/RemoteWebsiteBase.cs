@@ -22,6 +22,23 @@ namespace FentaVex.Core.Remote
         protected static HttpClient _client => HttpClientHelper.HttpClient;
 
         /// <summary>
+        /// Sites that give a chapter's images in one page count the list; single-page sites
+        /// override this and GetChapterImageUrl.
+        /// </summary>
+        public virtual async Task<int> GetImageCountAsync(string chapterUrl, CancellationToken token = default)
+        {
+            return (await GetListImageUrlAsync(chapterUrl, token)).Count;
+        }
+
+        /// <summary>
+        /// The index is 1-based, as on the single-page sites.
+        /// </summary>
+        public virtual async Task<string> GetChapterImageUrl(string chapterUrl, int index, CancellationToken token = default)
+        {
+            return (await GetListImageUrlAsync(chapterUrl, token))[index - 1];
+        }
+
+        /// <summary>
         /// Only a leading "/" counts as relative, so a protocol-relative "//host/x" is reported as
         /// absolute.
         /// </summary>

@@ -1,0 +1,6 @@
+namespace FentaVex.Core.Entities
+{
+    public class Author : EntityBase
+    {
+    }
+}
