@@ -9,11 +9,13 @@ using FentaVex.Mobile.Helpers;
 using FentaVex.Mobile.Models;
 using FentaVex.Mobile.Resources;
 using FentaVex.Mobile.Services;
+using FentaVex.Mobile.ViewModels;
+using FentaVex.Mobile.Views;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace FentaVex.Mobile
 {
-    [XamlFilePath("App.xaml")]
     public partial class App : PrismApplication
     {
         public App() : this(null)
@@ -33,6 +35,35 @@ namespace FentaVex.Mobile
             SetDisplayLanguage(AppSettings.Language);
 
             await NavigationService.NavigateAsync("MainPage/NavigationPage/DiscoverPage");
+        }
+
+        /// <summary>
+        /// The platform's initializer has already registered what the phone hands in
+        /// (IApplicationService, IAdsService, IAnalyticsService, ICacheService).
+        /// </summary>
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            RegisterTypesForDownloader(containerRegistry);
+            containerRegistry.RegisterSingleton<Services.ISyncService, SyncService>();
+            containerRegistry.RegisterSingleton<IDownloadManager, DownloadManager>();
+
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<MainPage, MainPageViewModel>();
+            containerRegistry.RegisterForNavigation<DiscoverPage, DiscoverPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchPage, SearchPageViewModel>();
+            containerRegistry.RegisterForNavigation<FilterPage, FilterPageViewModel>();
+            containerRegistry.RegisterForNavigation<NettruyenFilterPage, NettruyenFilterPageViewModel>();
+            containerRegistry.RegisterForNavigation<MangaReaderFilterPage, MangaReaderFilterPageViewModel>();
+            containerRegistry.RegisterForNavigation<MangaPage, MangaPageViewModel>();
+            containerRegistry.RegisterForNavigation<ChapterListPage, ChapterListPageViewModel>();
+            containerRegistry.RegisterForNavigation<ReadMangaPage, ReadMangaPageViewModel>();
+            containerRegistry.RegisterForNavigation<DownloadPage, DownloadPageViewModel>();
+            containerRegistry.RegisterForNavigation<DownloadedPage, DownloadedPageViewModel>();
+            containerRegistry.RegisterForNavigation<BookmarkPage, BookmarkPageViewModel>();
+            containerRegistry.RegisterForNavigation<HistoryPage, HistoryViewModel>();
+            containerRegistry.RegisterForNavigation<SettingPage, SettingPageViewModel>();
+            containerRegistry.RegisterForNavigation<WebViewPage, WebViewPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdsPage, AdsPageViewModel>();
         }
 
         public static void RegisterTypesForDownloader(IContainerRegistry containerRegistry)

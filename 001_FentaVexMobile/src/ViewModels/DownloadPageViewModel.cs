@@ -85,8 +85,8 @@ namespace FentaVex.Mobile.ViewModels
                     // The count is inclusive: from index 3 to index 7 logs 5 chapters. This
                     // assumes ToChapter is not before FromChapter.
                     AnalyticsService.LogDownloadManga(_manga, ToChapter.Index - FromChapter.Index + 1);
-                    // The Loading status is stored before the download manager receives the range.
-                    _manga.DownloadStatus = DownloadStatus.Loading;
+                    // The Requested status is stored before the download manager receives the range.
+                    _manga.DownloadStatus = DownloadStatus.Requested;
                     _localService.Upsert(_manga);
                     _downloadManager.Download(_manga, _fromChapter.Index, _toChapter.Index);
                 });

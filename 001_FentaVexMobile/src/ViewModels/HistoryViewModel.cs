@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Navigation;
 using FentaVex.Core.Entities;
 using FentaVex.Mobile.Helpers;

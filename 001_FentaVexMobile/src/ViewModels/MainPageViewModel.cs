@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Windows.Input;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Navigation;
 using FentaVex.Core.Entities;
 using FentaVex.Core.Services;

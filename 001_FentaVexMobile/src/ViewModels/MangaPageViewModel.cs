@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Navigation;
 using FentaVex.Core;
 using FentaVex.Core.Common;
@@ -93,13 +92,13 @@ namespace FentaVex.Mobile.ViewModels
         }
 
         /// <summary>
-        /// With no active download (None or Cancelled), opens the download page, but only when
-        /// chapters exist. Otherwise offers to cancel the running download. The Cancelled status is
+        /// With no active download (None or Ended), opens the download page, but only when
+        /// chapters exist. Otherwise offers to cancel the running download. The Ended status is
         /// saved before the manager is told to stop.
         /// </summary>
         async void Download()
         {
-            if (Manga.DownloadStatus == DownloadStatus.None || Manga.DownloadStatus == DownloadStatus.Cancelled)
+            if (Manga.DownloadStatus == DownloadStatus.None || Manga.DownloadStatus == DownloadStatus.Ended)
             {
                 if (Manga.Chapters == null || Manga.Chapters.Count == 0)
                     return;
@@ -116,7 +115,7 @@ namespace FentaVex.Mobile.ViewModels
                     StringResources.Dialog_OK,
                     StringResources.Dialog_Cancel))
                 {
-                    Manga.DownloadStatus = DownloadStatus.Cancelled;
+                    Manga.DownloadStatus = DownloadStatus.Ended;
                     _localService.Upsert(Manga);
                     _downloadManager.Cancel(Manga);
                 }

@@ -117,8 +117,8 @@ namespace FentaVex.Mobile.ViewModels
 
         private void ChangeReadMode()
         {
-            // None is never written back to the stored manga.
-            if (ReadMode != ReadMode.None)
+            // No mode (0) is never written back to the stored manga.
+            if (ReadMode != default)
             {
                 Manga.ReadMode = ReadMode;
                 _localService.Upsert(Manga);
@@ -162,7 +162,7 @@ namespace FentaVex.Mobile.ViewModels
             ShowWebViewCommand = new DelegateCommand(ShowWebView);
             GoBackCommand = new DelegateCommand(GoBack);
             ReloadImageCommand = new DelegateCommand<ImageInfo>(ReloadImage);
-            ReadModes = new List<ReadMode> { ReadMode.Vertical, ReadMode.VerticalGallery, ReadMode.Horizontal };
+            ReadModes = new List<ReadMode> { ReadMode.Scroll, ReadMode.Webtoon, ReadMode.LTR };
             PreloadModes = new List<PreloadMode>
             {
                 PreloadMode.Always,
@@ -188,7 +188,7 @@ namespace FentaVex.Mobile.ViewModels
             {
                 foreach (var item in items)
                 {
-                    item.HeightRequest = ImageSizeHelper.GetHeightRequest(eventArg.Size);
+                    item.HeightRequest = ImageSizeHelper.GetHeightRequest(eventArg.NewSize);
                     item.Loaded = true;
                     item.Failed = false;
                 }

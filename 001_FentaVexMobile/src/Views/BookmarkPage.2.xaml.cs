@@ -19,11 +19,6 @@ namespace FentaVex.Mobile.Views
         private BookmarkPage root;
         private Grid MangaPopup;
 
-        public BookmarkPage()
-        {
-            InitializeComponent();
-        }
-
         private static string MaterialFontFamily => (string)Application.Current.Resources["MaterialFontFamily"];
 
         /// <summary>

@@ -5,19 +5,14 @@ using FentaVex.Mobile.Models;
 
 namespace FentaVex.Mobile.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class BookmarkPage : ContentPage
 	{
-		public BookmarkPage ()
-		{
-			InitializeComponent();
-		}
 
         /// <summary>
         /// Builds one group header: the website display name above a divider line. The returned
         /// Grid serves as the template content for a header.
         /// </summary>
-        public object LoadDataTemplate()
+        public object CreateGroupHeaderView()
         {
             // The page's own resources take precedence. Application resources are only checked
             // when the page has no entry. If neither has one, the binding runs without a converter

@@ -5,15 +5,9 @@ using Xamarin.Forms.Xaml;
 
 namespace FentaVex.Mobile.Views;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 [XamlFilePath("Views\\BookmarkPage.xaml")]
 public partial class BookmarkPage : ContentPage
 {
-    public BookmarkPage()
-    {
-        InitializeComponent();
-    }
-
     private View CreateMangaItemView()
     {
         var container = new Grid

@@ -4,14 +4,12 @@ using Xamarin.Forms;
 using Prism.Navigation;
 using FentaVex.Core.Entities;
 using FentaVex.Core.Services;
-using Unity.Attributes;
 using Xamarin.Essentials;
 
 namespace FentaVex.Mobile.Views
 {
     // Learn more about making custom code visible in the Xamarin.Forms previewer
     // by visiting https://aka.ms/xamarinforms-previewer
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BookmarkPage : ContentPage
     {
         private BookmarkPageViewModel _viewModel;

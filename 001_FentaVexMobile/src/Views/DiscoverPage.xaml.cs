@@ -15,6 +15,7 @@ namespace FentaVex.Mobile.Views
         public DiscoverPage(IAnalyticsService analyticsService)
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(WebsiteList, new DataTemplate(new g { root = this }.LoadDataTemplate));
             _analyticsService = analyticsService;
             // Subscription happens only if InitializeComponent has already set the BindingContext.
             // A view model assigned later is never watched, so the toolbar would not be rebuilt.
@@ -77,6 +78,14 @@ namespace FentaVex.Mobile.Views
 
         private void CollectionView_Scrolled(object sender, ItemsViewScrolledEventArgs e)
         {
+        }
+
+        /// <summary>
+        /// The website list's item builder; its bindings reach the view model through root.
+        /// </summary>
+        private sealed partial class g
+        {
+            internal DiscoverPage root;
         }
 
         private void Button_Clicked(object sender, EventArgs e)

@@ -8,6 +8,9 @@ namespace FentaVex.Mobile.Views
 {
   public partial class HistoryPage : ContentPage
   {
+    private HistoryPage root;
+    private Grid MangaPopup;
+
     /// <summary>
     /// Builds the page in code; popup and spinner sit above the list in one grid cell.
     /// </summary>
@@ -68,12 +71,7 @@ namespace FentaVex.Mobile.Views
       Grid.SetRow(mangaList, 0);
       mangaList.SetBinding(ItemsView.ItemsSourceProperty, "Mangas");
 
-      var itemTemplate = new DataTemplate();
-      var itemTemplateContent = new MangaItemTemplate();
-      itemTemplateContent.parentValues = new object[] { itemTemplate, mangaList, refreshView, rootGrid, this };
-      itemTemplateContent.root = this;
-      ((IDataTemplate) itemTemplate).LoadTemplate = itemTemplateContent.LoadDataTemplate;
-      mangaList.ItemTemplate = itemTemplate;
+      mangaList.ItemTemplate = CreateHistoryItemTemplate();
 
       var emptyView = new Controls.EmptyView
       {

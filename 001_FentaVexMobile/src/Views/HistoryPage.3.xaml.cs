@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace FentaVex.Mobile.Views {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HistoryPage : ContentPage {
         /// <summary>
         /// Builds the row template in code; the factory runs once per realized row, so every row

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FentaVex.Mobile.Views
 {
-  [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class MangaPage : ContentPage
   {
     public MangaPage()
@@ -25,7 +24,7 @@ namespace FentaVex.Mobile.Views
       await Task.Delay(100);
       // Loads the model on a thread-pool thread so the UI thread stays free while the page
       // animates.
-      await Task.Run((BindingContext as MangaPageViewModel).GetUIModelAsync);
+      await Task.Run(() => (BindingContext as MangaPageViewModel).LoadCommand.Execute(null));
     }
   }
 }

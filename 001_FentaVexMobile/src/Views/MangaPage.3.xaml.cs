@@ -9,14 +9,8 @@ using Path = System.IO.Path;
 
 namespace FentaVex.Mobile.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MangaPage : ContentPage
     {
-        public MangaPage()
-        {
-            InitializeComponent();
-        }
-
         // Item template for the author list
         private static DataTemplate CreateAuthorTemplate()
         {

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FentaVex.Mobile.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReadMangaPage : ContentPage
     {
         /// <summary>

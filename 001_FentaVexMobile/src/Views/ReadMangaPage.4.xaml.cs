@@ -66,7 +66,7 @@ namespace FentaVex.Mobile.Views
 						source: new global::Xamarin.Forms.RelativeBindingSource(
 							global::Xamarin.Forms.RelativeBindingSourceMode.FindAncestorBindingContext,
 							typeof(global::FentaVex.Mobile.ViewModels.ReadMangaPageViewModel))),
-					Value = global::FentaVex.Core.Common.ReadMode.Vertical
+					Value = global::FentaVex.Core.Common.ReadMode.Scroll
 				};
 				readModeTrigger.Setters.Add(new global::Xamarin.Forms.Setter
 				{

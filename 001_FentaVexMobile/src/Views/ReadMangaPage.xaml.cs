@@ -3,7 +3,6 @@ using FentaVex.Mobile.Services;
 using FentaVex.Mobile.ViewModels;
 using System;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -22,9 +21,43 @@ namespace FentaVex.Mobile.Views
 
             InitializeComponent();
 
+            // The item templates are built by the page's template builders.
+            VerticalList.ItemTemplate = new DataTemplate(new t { parentValues = new object[] { VerticalList, this } }.LoadDataTemplate);
+            ChapterListView.ItemTemplate = CreateChapterTemplate();
+            CarouselImages.ItemTemplate = new CarouselTemplateSelector
+            {
+                Page = new DataTemplate(CreatePageTemplate),
+                NextChapter = new DataTemplate(CreateNextChapterTemplate),
+                Loading = new DataTemplate(CreateLoadingTemplate)
+            };
+
             ReadPanel.BackgroundColor = AppSettings.ReadPanelBackground;
 
             ShowHeaderFooter();
+        }
+
+        /// <summary>
+        /// The vertical list's item builder; it looks up its converter in the parents it is given.
+        /// </summary>
+        private sealed partial class t
+        {
+            internal object[] parentValues;
+        }
+
+        /// <summary>
+        /// Carousel items are image addresses, and the view model's markers for the last page and
+        /// for pages still loading.
+        /// </summary>
+        private sealed class CarouselTemplateSelector : DataTemplateSelector
+        {
+            public DataTemplate Page { get; set; }
+            public DataTemplate NextChapter { get; set; }
+            public DataTemplate Loading { get; set; }
+
+            protected override DataTemplate OnSelectTemplate(object item, BindableObject container) =>
+                item as string == ReadMangaPageViewModel.LastPage ? NextChapter
+                : item as string == ReadMangaPageViewModel.LoadingPage ? Loading
+                : Page;
         }
 
         void CloseSettingButton_Clicked(object sender, EventArgs e)
