@@ -19,7 +19,7 @@ namespace FentaVex.Mobile.Views
         private BookmarkPage root;
         private Grid MangaPopup;
 
-        private static string MaterialFontFamily => (string)Application.Current.Resources["MaterialFontFamily"];
+        private static string MaterialFontFamily => (string)(OnPlatform<string>)Application.Current.Resources["MaterialFontFamily"];
 
         /// <summary>
         /// Builds the whole page in code; the popup is added to the layout last so it draws above

@@ -44,7 +44,7 @@ namespace FentaVex.Mobile.Views
       Resources.Add("DateTimeConverter", dateTimeConverter);
       Resources.Add("InvertBooleanConverter", invertBooleanConverter);
 
-      string materialFontFamily = (string) Application.Current.Resources["MaterialFontFamily"];
+      string materialFontFamily = (string) (OnPlatform<string>) Application.Current.Resources["MaterialFontFamily"];
 
       FontImageSource CreateIcon(string glyph, string colorKey)
       {

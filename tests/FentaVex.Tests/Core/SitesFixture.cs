@@ -29,6 +29,8 @@ public sealed class SitesFixture : IAsyncLifetime
     public async Task DisposeAsync() => await _server.DisposeAsync();
 
     public void Use() => HttpClientHelper.HttpClientHandler = _handler;
+
+    public string BaseUrl => _server.BaseUrl;
 }
 
 internal static class Adapters

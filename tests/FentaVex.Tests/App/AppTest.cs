@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using FentaVex.Host;
+using FentaVex.Mobile.ViewModels;
+using FentaVex.Tests.Core;
+using Prism.Ioc;
+using Prism.Navigation;
+using Xamarin.Forms;
+
+namespace FentaVex.Tests.App;
+
+[CollectionDefinition(nameof(AppTest))]
+public class AppCollection : ICollectionFixture<SitesFixture>
+{
+}
+
+/// <summary>
+/// Each test starts the app as the host does, with a data folder of its own, against the shared
+/// sites stand-in, and waits for Discover's first page.
+/// </summary>
+[Collection(nameof(AppTest))]
+public abstract class AppTest(SitesFixture sites) : IAsyncLifetime
+{
+    private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "fentavex-tests", Guid.NewGuid().ToString("N"));
+
+    protected StringWriter Output { get; } = new();
+
+    protected Phone Phone { get; private set; }
+
+    protected string SitesUrl => sites.BaseUrl;
+
+    public virtual async Task InitializeAsync()
+    {
+        Phone = await Phone.StartAsync(Output, _dataFolder, sites.BaseUrl);
+        await Until(() => Shown<DiscoverPageViewModel>()?.Mangas?.Count > 0);
+    }
+
+    public Task DisposeAsync()
+    {
+        Phone.Stop();
+        Phone.Loop.Join();
+        Directory.Delete(_dataFolder, true);
+        return Task.CompletedTask;
+    }
+
+    protected Task<T> Ui<T>(Func<T> function) => Phone.Loop.RunAsync(function);
+
+    protected Task Ui(Action action) => Phone.Loop.RunAsync(action);
+
+    protected async Task Until(Func<bool> condition) =>
+        Assert.True(await Phone.WaitForAsync(condition), $"Timed out. The phone showed:\n{Output}");
+
+    protected static IEnumerable<Element> Descendants(Element element) =>
+        ((IElementController)element).LogicalChildren.SelectMany(child => Descendants(child).Prepend(child));
+
+    /// <summary>
+    /// The view model of the page shown, if it is a T.
+    /// </summary>
+    protected T Shown<T>() where T : class => Phone.ShownPage?.BindingContext as T;
+
+    protected Task Run(ICommand command, object parameter = null) => Ui(() => command.Execute(parameter));
+
+    /// <summary>
+    /// Navigates by name from the page shown, as the app's navigation service does.
+    /// </summary>
+    protected async Task Navigate(string name, INavigationParameters parameters = null) =>
+        await await Ui(() => Phone.App.Container.Resolve<INavigationService>().NavigateAsync(name, parameters));
+}
