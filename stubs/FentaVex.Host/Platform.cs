@@ -58,7 +58,7 @@ internal sealed class PlatformServices : IPlatformServices
     public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) =>
         HttpClientHelper.HttpClient.GetStreamAsync(uri, cancellationToken);
 
-    public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage on this phone.");
+    public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStorage();
 
     public void OpenUriAction(Uri uri) => Print($"[browser] {uri}");
 
@@ -91,6 +91,28 @@ internal sealed class PlatformServices : IPlatformServices
 
         protected override void DisableTimer() => _timer?.Dispose();
     }
+}
+
+/// <summary>
+/// The app's own storage, where Xamarin.Forms caches downloaded images: a folder in its data folder.
+/// </summary>
+internal sealed class IsolatedStorage : IIsolatedStorageFile
+{
+    private static string PathOf(string path) =>
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "isolated", path);
+
+    public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(PathOf(path)));
+
+    public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(PathOf(path)));
+
+    public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(PathOf(path)));
+
+    public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(PathOf(path))));
+
+    public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+    public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+        Task.FromResult<Stream>(new FileStream(PathOf(path), mode, access, share));
 }
 
 internal sealed class SystemResourcesProvider : ISystemResourcesProvider

@@ -16,7 +16,7 @@ while (Console.ReadLine() is { } line)
     }
     catch (Exception e)
     {
-        phone.Print($"[touch] {e.Message}");
+        phone.Print($"[touch] {e.GetBaseException().Message}");
     }
 }
 phone.Stop();

@@ -4,6 +4,8 @@ using System.Collections;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
+using Prism.Ioc;
+using Prism.Navigation;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 
@@ -11,7 +13,7 @@ namespace FentaVex.Host;
 
 public sealed class Touchscreen(Phone phone)
 {
-    public const string Help = "screen | menu | tap <text>[ > <text inside>] | hold <text> | type <text> | pick <text> | more | refresh | back";
+    public const string Help = "screen | menu | tap <text>[ > <text inside>] | hold <text> | type <text> | pick <text> | more | refresh | back | open <page name>";
 
     /// <summary>
     /// Runs one command line on the UI thread and gives what it printed.
@@ -39,7 +41,7 @@ public sealed class Touchscreen(Phone phone)
             case "pick":
                 var picker = Visible(page).OfType<Picker>().First(x => x.Items.Any(i => Has(i, text)));
                 picker.SelectedIndex = picker.Items.IndexOf(picker.Items.First(i => Has(i, text)));
-                return $"picked {picker.SelectedItem}";
+                return $"picked {picker.Items[picker.SelectedIndex]}";
             case "more":
                 var list = Visible(page).OfType<ItemsView>().First(x => x.RemainingItemsThresholdReachedCommand != null);
                 list.RemainingItemsThresholdReachedCommand.Execute(list.RemainingItemsThresholdReachedCommandParameter);
@@ -47,6 +49,9 @@ public sealed class Touchscreen(Phone phone)
             case "refresh":
                 Visible(page).OfType<RefreshView>().First().IsRefreshing = true;
                 return "pulled to refresh";
+            case "open":
+                phone.App.Container.Resolve<INavigationService>().NavigateAsync(text);
+                return $"opened {text}";
             case "back":
                 phone.App.MainPage.SendBackButtonPressed();
                 return "back";
@@ -67,7 +72,12 @@ public sealed class Touchscreen(Phone phone)
             yield break;
         }
         yield return element;
-        IEnumerable<Element> children = element is FlyoutPage flyout ? new Element[] { flyout.Flyout } : ((IElementController)element).LogicalChildren;
+        IEnumerable<Element> children = element switch
+        {
+            FlyoutPage flyout => new Element[] { flyout.Flyout },
+            Page page when NavigationPage.GetTitleView(page) is { } titleView => ((IElementController)page).LogicalChildren.Prepend(titleView),
+            _ => ((IElementController)element).LogicalChildren
+        };
         foreach (var child in children.ToList())
         {
             foreach (var descendant in Visible(child))
@@ -126,11 +136,11 @@ public sealed class Touchscreen(Phone phone)
     private static string Touch(Page page, string text, bool hold)
     {
         var parts = text.Split(" > ", 2);
-        var toolbarItem = page.ToolbarItems.FirstOrDefault(x => Has(x.Text, parts[0]));
+        var toolbarItem = page.ToolbarItems.FirstOrDefault(x => Has(x.Text ?? x.IconImageSource?.ToString(), parts[0]));
         if (toolbarItem != null)
         {
             ((IMenuItemController)toolbarItem).Activate();
-            return $"tapped {toolbarItem.Text}";
+            return $"tapped {toolbarItem.Text ?? toolbarItem.IconImageSource?.ToString()}";
         }
         var root = FindElement(page, parts[0]) ?? FindItem(page, parts[0]);
         var target = parts.Length > 1 ? FindElement(root, parts[1]) ?? throw new InvalidOperationException($"No {parts[1]} in {parts[0]}") : root;
