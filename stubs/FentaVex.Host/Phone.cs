@@ -59,7 +59,7 @@ public sealed class Phone
     public static async Task<Phone> StartAsync(TextWriter output, string dataFolder, string sitesUrl = null)
     {
         // On this machine the app data folder is the user's local application data folder.
-        Directory.CreateDirectory(dataFolder);
+        dataFolder = Directory.CreateDirectory(dataFolder).FullName;
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
         if (sitesUrl != null)
         {

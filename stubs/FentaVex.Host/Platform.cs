@@ -99,7 +99,7 @@ internal sealed class PlatformServices : IPlatformServices
 internal sealed class IsolatedStorage : IIsolatedStorageFile
 {
     private static string PathOf(string path) =>
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "isolated", path);
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "isolated", path);
 
     public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(PathOf(path)));
 

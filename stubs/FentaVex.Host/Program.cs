@@ -4,7 +4,7 @@
 // FENTAVEX_SITES=http://127.0.0.1:5080 dotnet run --project stubs/FentaVex.Host
 using FentaVex.Host;
 
-var dataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FentaVex");
+var dataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "FentaVex");
 var phone = await Phone.StartAsync(Console.Out, dataFolder, Environment.GetEnvironmentVariable("FENTAVEX_SITES"));
 var touchscreen = new Touchscreen(phone);
 Console.WriteLine(Touchscreen.Help);

@@ -90,7 +90,8 @@ public sealed class Touchscreen(Phone phone)
     private static string TextOf(Element element) => element switch
     {
         Label label => label.Text ?? label.FormattedText?.ToString(),
-        Button button => button.Text,
+        Button button => button.Text ?? (button.ImageSource as FontImageSource)?.Glyph,
+        ImageButton button => (button.Source as FontImageSource)?.Glyph,
         SearchBar searchBar => $"<search: {searchBar.Text}>",
         Picker picker => $"<{picker.Title ?? "pick"}: {picker.SelectedItem switch { null => "", var x => picker.Items.ElementAtOrDefault(picker.SelectedIndex) ?? x.ToString() }}>",
         ActivityIndicator { IsRunning: true } => "(loading)",
@@ -103,6 +104,7 @@ public sealed class Touchscreen(Phone phone)
     private static string ItemText(object item) =>
         item.GetType().GetProperty("Name")?.GetValue(item) as string
         ?? item.GetType().GetProperty("DisplayName")?.GetValue(item) as string
+        ?? item.GetType().GetProperty("Url")?.GetValue(item) as string
         ?? item.ToString();
 
     private static string Describe(Page page)
@@ -116,7 +118,7 @@ public sealed class Touchscreen(Phone phone)
         {
             if (TextOf(element) is { Length: > 0 } text)
             {
-                screen.AppendLine(element is Button ? $"[{text}]" : text);
+                screen.AppendLine(element is Button or ImageButton ? $"[{text}]" : text);
             }
             if (element is ItemsView list)
             {
@@ -158,8 +160,12 @@ public sealed class Touchscreen(Phone phone)
         return $"{text} does nothing";
     }
 
+    /// <summary>
+    /// The element showing exactly the text, else the first whose text holds it.
+    /// </summary>
     private static Element FindElement(Element root, string text) =>
-        Visible(root).FirstOrDefault(x => Has(TextOf(x), text));
+        Visible(root).FirstOrDefault(x => string.Equals(TextOf(x), text, StringComparison.OrdinalIgnoreCase))
+        ?? Visible(root).FirstOrDefault(x => Has(TextOf(x), text));
 
     /// <summary>
     /// The view a list shows for its first item with the text.
@@ -197,9 +203,9 @@ public sealed class Touchscreen(Phone phone)
             TouchEffect.Tap(view);
             return true;
         }
-        if (view is Button button)
+        if (view is IButtonController button)
         {
-            ((IButtonController)button).SendClicked();
+            button.SendClicked();
             return true;
         }
         if (view is View withGestures && withGestures.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap)

@@ -32,7 +32,8 @@ namespace FentaVex.Mobile.Services
                 {
                     var remoteManga = await _websiteProvider.GetRemoteService(manga.Website).GetMangaAsync(manga.Url, cancellationToken);
                     manga.CopyRemoteData(remoteManga);
-                    _localService.Upsert(manga);
+                    // The bookmark copy, and the history copy where there is one.
+                    _localService.Bookmark(manga);
                 }
                 LastSyncDateTime = DateTime.UtcNow;
             }
