@@ -7,6 +7,7 @@ using System.Windows.Input;
 using Prism.Ioc;
 using Prism.Navigation;
 using Xamarin.CommunityToolkit.Effects;
+using FentaVex.Mobile.Views.Controls;
 using Xamarin.Forms;
 
 namespace FentaVex.Host;
@@ -95,6 +96,7 @@ public sealed class Touchscreen(Phone phone)
         SearchBar searchBar => $"<search: {searchBar.Text}>",
         Picker picker => $"<{picker.Title ?? "pick"}: {picker.SelectedItem switch { null => "", var x => picker.Items.ElementAtOrDefault(picker.SelectedIndex) ?? x.ToString() }}>",
         ActivityIndicator { IsRunning: true } => "(loading)",
+        AdsView ads => $"<ad: {ads.Size}>",
         _ => null
     };
 

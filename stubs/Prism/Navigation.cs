@@ -146,7 +146,7 @@ namespace Prism.Navigation
             }
             catch (Exception e)
             {
-                Console.Error.WriteLine("NAVFAIL " + e); return new NavigationResult { Exception = e };
+                return new NavigationResult { Exception = e };
             }
         }
 

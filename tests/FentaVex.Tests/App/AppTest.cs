@@ -47,6 +47,8 @@ public abstract class AppTest(SitesFixture sites) : IAsyncLifetime
         return Task.CompletedTask;
     }
 
+    protected T Resolve<T>() => Phone.App.Container.Resolve<T>();
+
     protected Task<T> Ui<T>(Func<T> function) => Phone.Loop.RunAsync(function);
 
     protected Task Ui(Action action) => Phone.Loop.RunAsync(action);
@@ -63,6 +65,17 @@ public abstract class AppTest(SitesFixture sites) : IAsyncLifetime
     protected T Shown<T>() where T : class => Phone.ShownPage?.BindingContext as T;
 
     protected Task Run(ICommand command, object parameter = null) => Ui(() => command.Execute(parameter));
+
+    /// <summary>
+    /// Opens a manga of Discover's first page and waits until it is read from its site.
+    /// </summary>
+    protected async Task<MangaPageViewModel> OpenManga(string name)
+    {
+        var discover = Shown<DiscoverPageViewModel>();
+        await Run(discover.ShowMangaCommand, discover.Mangas.Single(x => x.Name == name));
+        await Until(() => Shown<MangaPageViewModel>() is { IsLoading: false, Manga.Description: not null });
+        return Shown<MangaPageViewModel>();
+    }
 
     /// <summary>
     /// Navigates by name from the page shown, as the app's navigation service does.
