@@ -27,6 +27,13 @@ public sealed class Phone
 
     public UiLoop Loop { get; }
 
+    private readonly TaskCompletionSource _closed = new(TaskCreationOptions.RunContinuationsAsynchronously);
+
+    /// <summary>
+    /// Done when the app is gone.
+    /// </summary>
+    public Task Closed => _closed.Task;
+
     public App App { get; private set; }
 
     /// <summary>
@@ -117,6 +124,7 @@ public sealed class Phone
         MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
         MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
         Loop.Stop();
+        _closed.TrySetResult();
     }
 
     private void Answer(AlertArguments alert)

@@ -8,15 +8,20 @@ var dataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolde
 var phone = await Phone.StartAsync(Console.Out, dataFolder, Environment.GetEnvironmentVariable("FENTAVEX_SITES"));
 var touchscreen = new Touchscreen(phone);
 Console.WriteLine(Touchscreen.Help);
-while (Console.ReadLine() is { } line)
+var input = Task.Run(async () =>
 {
-    try
+    while (Console.ReadLine() is { } line)
     {
-        phone.Print(await touchscreen.RunAsync(line));
+        try
+        {
+            phone.Print(await touchscreen.RunAsync(line));
+        }
+        catch (Exception e)
+        {
+            phone.Print($"[touch] {e.GetBaseException().Message}");
+        }
     }
-    catch (Exception e)
-    {
-        phone.Print($"[touch] {e.GetBaseException().Message}");
-    }
-}
+});
+// Until standard input closes, or the app exits itself.
+await Task.WhenAny(input, phone.Closed);
 phone.Stop();

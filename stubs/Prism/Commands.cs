@@ -6,13 +6,11 @@ namespace Prism.Commands
 {
     public abstract class DelegateCommandBase : ICommand
     {
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged { add { } remove { } }
 
         public abstract bool CanExecute(object parameter);
 
         public abstract void Execute(object parameter);
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public class DelegateCommand : DelegateCommandBase

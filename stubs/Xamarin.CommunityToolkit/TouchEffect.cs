@@ -13,12 +13,6 @@ namespace Xamarin.CommunityToolkit.Effects
 
     public class TouchCompletedEventArgs : EventArgs
     {
-        public TouchCompletedEventArgs(object parameter)
-        {
-            Parameter = parameter;
-        }
-
-        public object Parameter { get; }
     }
 
     public class TouchEffect : RoutingEffect
@@ -81,7 +75,7 @@ namespace Xamarin.CommunityToolkit.Effects
             }
             foreach (var effect in element.Effects.OfType<TouchEffect>())
             {
-                effect.Completed?.Invoke(element, new TouchCompletedEventArgs(parameter));
+                effect.Completed?.Invoke(element, new TouchCompletedEventArgs());
             }
         }
 

@@ -189,4 +189,18 @@ public class CoreRuleTests
 
         Assert.Equal(runs ? [parameter] : [], command.Ran);
     }
+
+    [Fact]
+    public async Task GCService_runs_a_full_collection_on_the_tick_after_a_request()
+    {
+        var collections = GC.CollectionCount(2);
+        GCService.Collect();
+
+        var end = DateTime.UtcNow.AddSeconds(12);
+        while (GC.CollectionCount(2) == collections && DateTime.UtcNow < end)
+        {
+            await Task.Delay(100);
+        }
+        Assert.True(GC.CollectionCount(2) > collections);
+    }
 }
