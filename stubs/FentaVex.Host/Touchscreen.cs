@@ -77,6 +77,7 @@ public sealed class Touchscreen(Phone phone)
         {
             FlyoutPage flyout => new Element[] { flyout.Flyout },
             Page page when NavigationPage.GetTitleView(page) is { } titleView => ((IElementController)page).LogicalChildren.Prepend(titleView),
+            ItemsView list when !Items(list).Any() && list.EmptyView is Element empty => new[] { empty },
             _ => ((IElementController)element).LogicalChildren
         };
         foreach (var child in children.ToList())
