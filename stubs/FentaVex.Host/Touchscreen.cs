@@ -95,7 +95,7 @@ public sealed class Touchscreen(Phone phone)
         Button button => button.Text ?? (button.ImageSource as FontImageSource)?.Glyph,
         ImageButton button => (button.Source as FontImageSource)?.Glyph,
         SearchBar searchBar => $"<search: {searchBar.Text}>",
-        Picker picker => $"<{picker.Title ?? "pick"}: {picker.SelectedItem switch { null => "", var x => picker.Items.ElementAtOrDefault(picker.SelectedIndex) ?? x.ToString() }}>",
+        Picker picker => $"<{picker.Title ?? "pick"}: {picker.Items.ElementAtOrDefault(picker.SelectedIndex) ?? picker.SelectedItem}>",
         ActivityIndicator { IsRunning: true } => "(loading)",
         AdsView ads => $"<ad: {ads.Size}>",
         _ => null
