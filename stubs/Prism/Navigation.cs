@@ -112,11 +112,7 @@ namespace Prism.Navigation
         {
             try
             {
-                var navigationParameters = new NavigationParameters();
-                foreach (var parameter in parameters ?? new NavigationParameters())
-                {
-                    navigationParameters.Add(parameter.Key, parameter.Value);
-                }
+                var navigationParameters = Copy(parameters, NavigationMode.New);
                 var mainPage = Application.Current.MainPage;
                 var from = name.StartsWith("/") || mainPage == null ? null : Page ?? Leaf(mainPage);
                 var previous = mainPage == null ? null : Leaf(from ?? mainPage);
@@ -159,13 +155,19 @@ namespace Prism.Navigation
             {
                 return new NavigationResult();
             }
-            _backParameters = new NavigationParameters { Mode = NavigationMode.Back };
-            foreach (var parameter in parameters ?? new NavigationParameters())
-            {
-                _backParameters.Add(parameter.Key, parameter.Value);
-            }
+            _backParameters = Copy(parameters, NavigationMode.Back);
             await navigationPage.PopAsync(false);
             return new NavigationResult { Success = true };
+        }
+
+        static NavigationParameters Copy(INavigationParameters parameters, NavigationMode mode)
+        {
+            var copy = new NavigationParameters { Mode = mode };
+            foreach (var parameter in parameters ?? new NavigationParameters())
+            {
+                copy.Add(parameter.Key, parameter.Value);
+            }
+            return copy;
         }
 
         /// <summary>
