@@ -77,7 +77,7 @@ public sealed class Touchscreen(Phone phone)
         {
             FlyoutPage flyout => new Element[] { flyout.Flyout },
             Page page when NavigationPage.GetTitleView(page) is { } titleView => ((IElementController)page).LogicalChildren.Prepend(titleView),
-            ItemsView list when !Items(list).Any() && list.EmptyView is Element empty => new[] { empty },
+            ItemsView list when !Items(list).Any() && list.EmptyView is View empty => new[] { ShowEmptyView(list, empty) },
             _ => ((IElementController)element).LogicalChildren
         };
         foreach (var child in children.ToList())
@@ -87,6 +87,15 @@ public sealed class Touchscreen(Phone phone)
                 yield return descendant;
             }
         }
+    }
+
+    /// <summary>
+    /// As a renderer does, the empty view takes the list's binding context when it is shown.
+    /// </summary>
+    private static View ShowEmptyView(ItemsView list, View empty)
+    {
+        empty.BindingContext = list.BindingContext;
+        return empty;
     }
 
     private static string TextOf(Element element) => element switch
