@@ -117,10 +117,15 @@ public sealed class Phone
     }
 
     /// <summary>
-    /// The app goes away, as when the phone closes it.
+    /// The app goes away, as when the phone closes it: it is sent to sleep first.
     /// </summary>
     public void Stop()
     {
+        if (Closed.IsCompleted)
+        {
+            return;
+        }
+        Loop.Send(_ => App?.SendSleep(), null);
         MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
         MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
         Loop.Stop();
