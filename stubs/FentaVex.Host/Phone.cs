@@ -22,7 +22,11 @@ public sealed class Phone
         DataFolder = dataFolder;
         ApplicationService = new ApplicationServiceStandIn(this);
         AdsService = new AdsServiceStandIn(this);
-        Loop = new UiLoop(e => Print($"[crash] {e}"), PrintShownPath);
+        Loop = new UiLoop(e => Print($"[crash] {e}"), () =>
+        {
+            PrintShownPath();
+            Touchscreen.Render(ShownPage);
+        });
     }
 
     public UiLoop Loop { get; }

@@ -1,6 +1,8 @@
 // Part of the host, the stand-in for the phone: its screen as text and its touches, typed as
 // commands, since nothing is drawn. The app sees the same taps, texts and picks as from a phone.
 using System.Collections;
+using System.Globalization;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
@@ -14,15 +16,31 @@ namespace FentaVex.Host;
 
 public sealed class Touchscreen(Phone phone)
 {
-    public const string Help = "screen | menu | tap <text>[ > <text inside>] | hold <text> | type <text> | pick <text> | more | refresh | back | open <page name>";
+    public const string Help = "screen | menu | tap <text>[ > <text inside>] | hold <text> | type <text> | pick [<picker> > ]<choice> | more | refresh | back | open <page name> | answer accept|cancel";
+
+    private static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> ItemViews = new();
 
     /// <summary>
     /// Runs one command line on the UI thread and gives what it printed.
     /// </summary>
-    public Task<string> RunAsync(string line) => phone.Loop.RunAsync(() =>
+    public Task<string> RunAsync(string line) => phone.Loop.RunAsync(() => Escape(Run(line)));
+
+    /// <summary>
+    /// Shows the page as a renderer does: builds the views of its lists' items and loads its images.
+    /// </summary>
+    public static void Render(Page page)
+    {
+        foreach (var image in page == null ? [] : Visible(page).OfType<Image>())
+        {
+            ImageRenderer.Show(image);
+        }
+    }
+
+    private string Run(string line)
     {
         var words = line.Trim().Split(' ', 2);
-        var text = words.Length > 1 ? Regex.Unescape(words[1]) : "";
+        // Icons are typed as \U and eight hex digits, as the screen shows them.
+        var text = words.Length > 1 ? Regex.Unescape(Regex.Replace(words[1], @"\\U([0-9A-Fa-f]{8})", m => char.ConvertFromUtf32(Convert.ToInt32(m.Groups[1].Value, 16)))) : "";
         var page = phone.App.MainPage is FlyoutPage { IsPresented: true } flyout ? flyout.Flyout : phone.ShownPage;
         switch (words[0])
         {
@@ -40,9 +58,17 @@ public sealed class Touchscreen(Phone phone)
                 ((ISearchBarController)searchBar).OnSearchButtonPressed();
                 return $"typed {text}";
             case "pick":
-                var picker = Visible(page).OfType<Picker>().First(x => x.Items.Any(i => Has(i, text)));
-                picker.SelectedIndex = picker.Items.IndexOf(picker.Items.First(i => Has(i, text)));
-                return $"picked {picker.Items[picker.SelectedIndex]}";
+                // "name > choice" picks in the picker so named; a choice equal to the text wins.
+                var parts = text.Split(" > ", 2);
+                var choices = Visible(page).OfType<Picker>().Where(x => parts.Length == 1 || Has(PickerName(x), parts[0]))
+                    .SelectMany(x => x.Items.Select((item, index) => (Picker: x, Item: item, Index: index))).ToList();
+                var choice = choices.Find(x => string.Equals(x.Item, parts[^1], StringComparison.OrdinalIgnoreCase));
+                choice = choice.Picker == null ? choices.First(x => Has(x.Item, parts[^1])) : choice;
+                choice.Picker.SelectedIndex = choice.Index;
+                return $"picked {choice.Item}";
+            case "answer" when text is "accept" or "cancel":
+                phone.AnswerAlert = _ => text == "accept";
+                return $"alerts are answered with {text}";
             case "more":
                 var list = Visible(page).OfType<ItemsView>().First(x => x.RemainingItemsThresholdReachedCommand != null);
                 list.RemainingItemsThresholdReachedCommand.Execute(list.RemainingItemsThresholdReachedCommandParameter);
@@ -59,14 +85,20 @@ public sealed class Touchscreen(Phone phone)
             default:
                 return Help;
         }
-    });
+    }
+
+    /// <summary>
+    /// Icons, which are private-use characters, as \U and eight hex digits.
+    /// </summary>
+    private static string Escape(string text) =>
+        string.Concat(text.EnumerateRunes().Select(r => Rune.GetUnicodeCategory(r) == UnicodeCategory.PrivateUse ? $"\\U{r.Value:X8}" : r.ToString()));
 
     private static bool Has(string value, string text) => value?.Contains(text, StringComparison.OrdinalIgnoreCase) == true;
 
     /// <summary>
-    /// The visible elements of a page, the page's own first.
+    /// The visible elements of a page, the page's own first; with items, also the views of lists' items.
     /// </summary>
-    private static IEnumerable<Element> Visible(Element element)
+    private static IEnumerable<Element> Visible(Element element, bool items = true)
     {
         if (element is VisualElement { IsVisible: false })
         {
@@ -78,11 +110,12 @@ public sealed class Touchscreen(Phone phone)
             FlyoutPage flyout => new Element[] { flyout.Flyout },
             Page page when NavigationPage.GetTitleView(page) is { } titleView => ((IElementController)page).LogicalChildren.Prepend(titleView),
             ItemsView list when !Items(list).Any() && list.EmptyView is View empty => new[] { ShowEmptyView(list, empty) },
+            ItemsView list => items ? ItemViewsOf(list).Values : [],
             _ => ((IElementController)element).LogicalChildren
         };
         foreach (var child in children.ToList())
         {
-            foreach (var descendant in Visible(child))
+            foreach (var descendant in Visible(child, items))
             {
                 yield return descendant;
             }
@@ -98,17 +131,45 @@ public sealed class Touchscreen(Phone phone)
         return empty;
     }
 
+    /// <summary>
+    /// As a renderer does, a list shows a view built from its template for each item, kept while
+    /// the item is in the list.
+    /// </summary>
+    private static Dictionary<object, View> ItemViewsOf(ItemsView list)
+    {
+        var shown = ItemViews.GetOrCreateValue(list);
+        var views = list.ItemTemplate == null ? new Dictionary<object, View>() : Items(list).Distinct(ReferenceEqualityComparer.Instance)
+            .ToDictionary(x => x, x => shown.GetValueOrDefault(x) ?? CreateItemView(list, x), ReferenceEqualityComparer.Instance);
+        ItemViews.AddOrUpdate(list, views);
+        return views;
+    }
+
+    private static View CreateItemView(ItemsView list, object item)
+    {
+        var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate;
+        var view = (View)template.CreateContent();
+        view.BindingContext = item;
+        view.Parent = list;
+        return view;
+    }
+
     private static string TextOf(Element element) => element switch
     {
         Label label => label.Text ?? label.FormattedText?.ToString(),
-        Button button => button.Text ?? (button.ImageSource as FontImageSource)?.Glyph,
+        Button button => button.Text ?? (button.ImageSource as FontImageSource)?.Glyph ?? (button.BackgroundColor == Color.Default ? null : button.BackgroundColor.ToHex()),
         ImageButton button => (button.Source as FontImageSource)?.Glyph,
         SearchBar searchBar => $"<search: {searchBar.Text}>",
-        Picker picker => $"<{picker.Title ?? "pick"}: {picker.Items.ElementAtOrDefault(picker.SelectedIndex) ?? picker.SelectedItem}>",
+        Picker picker => $"<{PickerName(picker) ?? "pick"}: {picker.Items.ElementAtOrDefault(picker.SelectedIndex) ?? picker.SelectedItem}>",
         ActivityIndicator { IsRunning: true } => "(loading)",
         AdsView ads => $"<ad: {ads.Size}>",
         _ => null
     };
+
+    /// <summary>
+    /// The picker's title, else the label just before it.
+    /// </summary>
+    private static string PickerName(Picker picker) =>
+        picker.Title ?? (picker.Parent as Layout<View>)?.Children.TakeWhile(x => x != picker).OfType<Label>().LastOrDefault()?.Text;
 
     private static IEnumerable<object> Items(ItemsView view) =>
         (view.ItemsSource ?? Array.Empty<object>()).Cast<object>().SelectMany(x => x is IEnumerable group and not string ? group.Cast<object>() : new[] { x });
@@ -126,7 +187,7 @@ public sealed class Touchscreen(Phone phone)
         {
             screen.AppendLine($"{{{item.Text ?? item.IconImageSource?.ToString()}}}");
         }
-        foreach (var element in Visible(page))
+        foreach (var element in Visible(page, false))
         {
             if (TextOf(element) is { Length: > 0 } text)
             {
@@ -134,13 +195,32 @@ public sealed class Touchscreen(Phone phone)
             }
             if (element is ItemsView list)
             {
-                foreach (var item in Items(list))
+                foreach (var (item, view) in ItemViewsOf(list))
                 {
-                    screen.AppendLine($" - {ItemText(item)}");
+                    screen.AppendLine($" - {ItemText(item)}{string.Concat(Marks(view).Select(x => " " + x))}");
                 }
             }
         }
         return screen.ToString().TrimEnd();
+    }
+
+    /// <summary>
+    /// The buttons an item's view shows, and "(loading)" while a spinner shows that no image covers.
+    /// </summary>
+    private static IEnumerable<string> Marks(View view)
+    {
+        var covered = Visible(view).OfType<Image>().Any(ImageRenderer.IsDrawn);
+        foreach (var element in Visible(view))
+        {
+            if (element is Button or ImageButton && TextOf(element) is { } text)
+            {
+                yield return $"[{text}]";
+            }
+            else if (element is ActivityIndicator { IsRunning: true } && !covered)
+            {
+                yield return "(loading)";
+            }
+        }
     }
 
     /// <summary>
@@ -173,31 +253,20 @@ public sealed class Touchscreen(Phone phone)
     }
 
     /// <summary>
-    /// The element showing exactly the text, else the first whose text holds it.
+    /// The element showing exactly the text, else the first whose text holds it; input controls
+    /// are typed into or picked from, not tapped.
     /// </summary>
-    private static Element FindElement(Element root, string text) =>
-        Visible(root).FirstOrDefault(x => string.Equals(TextOf(x), text, StringComparison.OrdinalIgnoreCase))
-        ?? Visible(root).FirstOrDefault(x => Has(TextOf(x), text));
+    private static Element FindElement(Element root, string text)
+    {
+        var tappable = Visible(root).Where(x => x is not (InputView or Picker)).ToList();
+        return tappable.Find(x => string.Equals(TextOf(x), text, StringComparison.OrdinalIgnoreCase)) ?? tappable.Find(x => Has(TextOf(x), text));
+    }
 
     /// <summary>
     /// The view a list shows for its first item with the text.
     /// </summary>
-    private static Element FindItem(Page page, string text)
-    {
-        foreach (var list in Visible(page).OfType<ItemsView>())
-        {
-            var item = Items(list).FirstOrDefault(x => Has(ItemText(x), text));
-            if (item != null)
-            {
-                var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate;
-                var view = (View)template.CreateContent();
-                view.BindingContext = item;
-                view.Parent = list;
-                return view;
-            }
-        }
-        return null;
-    }
+    private static Element FindItem(Page page, string text) =>
+        Visible(page).OfType<ItemsView>().SelectMany(list => ItemViewsOf(list)).FirstOrDefault(x => Has(ItemText(x.Key), text)).Value;
 
     private static bool TryTouch(VisualElement view, bool hold)
     {

@@ -23,12 +23,12 @@ public sealed class UiLoop : SynchronizationContext
                 try
                 {
                     callback(state);
+                    afterEach();
                 }
                 catch (Exception e)
                 {
                     onCrash(e);
                 }
-                afterEach();
             }
         }) { IsBackground = true, Name = "UI" };
         _thread.Start();

@@ -68,8 +68,12 @@ public class ReadTests(SitesFixture sites) : AppTest(sites)
         await ReadNow(await OpenManga("Red Comet Academy"), "Chapter 1");
         var image = Reader.ImageUrls[0];
         await Ui(() => image.Failed = image.Loaded = true);
-        await Run(Reader.ReloadImageCommand, image);
-        Assert.False(image.Failed || image.Loaded);
+        // Read in the same step, before the phone's image renderer loads the image again.
+        Assert.False(await Ui(() =>
+        {
+            Reader.ReloadImageCommand.Execute(image);
+            return image.Failed || image.Loaded;
+        }));
 
         var reader = (ReadMangaPage)Phone.ShownPage;
         var (header, button) = await Ui(() =>
