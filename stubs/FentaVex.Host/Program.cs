@@ -18,7 +18,7 @@ var input = Task.Run(async () =>
         }
         catch (Exception e)
         {
-            phone.Print($"[touch] {e.GetBaseException().Message}");
+            phone.Print(Touchscreen.Escape($"[touch] {e.GetBaseException().Message}"));
         }
     }
 });

@@ -90,8 +90,10 @@ public sealed class Touchscreen(Phone phone)
     /// <summary>
     /// Icons, which are private-use characters, as \U and eight hex digits.
     /// </summary>
-    private static string Escape(string text) =>
-        string.Concat(text.EnumerateRunes().Select(r => Rune.GetUnicodeCategory(r) == UnicodeCategory.PrivateUse ? $"\\U{r.Value:X8}" : r.ToString()));
+    public static string Escape(string text) =>
+        string.Concat(text.EnumerateRunes().Select(r => IsIcon(r) ? $"\\U{r.Value:X8}" : r.ToString()));
+
+    private static bool IsIcon(Rune rune) => Rune.GetUnicodeCategory(rune) == UnicodeCategory.PrivateUse;
 
     private static bool Has(string value, string text) => value?.Contains(text, StringComparison.OrdinalIgnoreCase) == true;
 
@@ -205,14 +207,15 @@ public sealed class Touchscreen(Phone phone)
     }
 
     /// <summary>
-    /// The buttons an item's view shows, and "(loading)" while a spinner shows that no image covers.
+    /// The buttons and tappable icons an item's view shows, and "(loading)" while a spinner shows that no image covers.
     /// </summary>
     private static IEnumerable<string> Marks(View view)
     {
         var covered = Visible(view).OfType<Image>().Any(ImageRenderer.IsDrawn);
         foreach (var element in Visible(view))
         {
-            if (element is Button or ImageButton && TextOf(element) is { } text)
+            if ((element is Button or ImageButton || element is Label label && TouchEffect.GetCommand(label) != null && label.Text?.EnumerateRunes().All(IsIcon) == true)
+                && TextOf(element) is { } text)
             {
                 yield return $"[{text}]";
             }
@@ -225,7 +228,8 @@ public sealed class Touchscreen(Phone phone)
 
     /// <summary>
     /// Touches the first thing showing the text: a toolbar item, an element or what holds it, or an
-    /// item of a list (built from the list's template); "a > b" touches b inside a.
+    /// item of a list (built from the list's template); "a > b" touches b inside a, where a is first
+    /// the list item.
     /// </summary>
     private static string Touch(Page page, string text, bool hold)
     {
@@ -236,7 +240,7 @@ public sealed class Touchscreen(Phone phone)
             ((IMenuItemController)toolbarItem).Activate();
             return $"tapped {toolbarItem.Text ?? toolbarItem.IconImageSource?.ToString()}";
         }
-        var root = FindElement(page, parts[0]) ?? FindItem(page, parts[0]);
+        var root = parts.Length > 1 ? FindItem(page, parts[0]) ?? FindElement(page, parts[0]) : FindElement(page, parts[0]) ?? FindItem(page, parts[0]);
         var target = parts.Length > 1 ? FindElement(root, parts[1]) ?? throw new InvalidOperationException($"No {parts[1]} in {parts[0]}") : root;
         if (target == null)
         {
