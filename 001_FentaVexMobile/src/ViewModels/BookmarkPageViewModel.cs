@@ -174,6 +174,8 @@ namespace FentaVex.Mobile.ViewModels
                     }
                     catch(Exception)
                     {
+                        IsLoading = false;
+                        await DisplayErrorMessage();
                     }
                 }
             }

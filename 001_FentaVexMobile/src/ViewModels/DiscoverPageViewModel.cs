@@ -234,7 +234,8 @@ namespace FentaVex.Mobile.ViewModels
         /// <summary>
         /// Always restarts at page 1. Mangas is cleared first so the view drops the old list while
         /// loading. A cancelled request returns with Mangas still null and IsError false. Any other
-        /// failure shows an empty list and sets IsError.
+        /// failure shows an empty list and sets IsError. A load that a later one has replaced
+        /// changes nothing.
         /// </summary>
         public async Task LoadData()
         {
@@ -250,11 +251,16 @@ namespace FentaVex.Mobile.ViewModels
             var remoteWebsite = _websiteProvider.GetRemoteService(SelectedWebsite.Name);
             // LoadMore increments before fetching, so its first call asks for page 2.
             currentPageIndex = 1;
+            var version = ++_loadVersion;
 
             try
             {
                 Mangas = null;
                 var mangas = await remoteWebsite.GetListMangaAtPageAsync(_baseUrl, currentPageIndex);
+                if (version != _loadVersion)
+                {
+                    return;
+                }
                 // An empty page is taken as the end of the list and stops LoadMore.
                 _canLoadMore = mangas.Count > 0;
                 Mangas = new ObservableCollectionEx<Manga>(mangas);
@@ -262,6 +268,10 @@ namespace FentaVex.Mobile.ViewModels
             }
             catch (Exception e)
             {
+                if (version != _loadVersion)
+                {
+                    return;
+                }
                 IsLoading = false;
                 // Fix crash status property changed
                 if (e is OperationCanceledException)
@@ -276,6 +286,9 @@ namespace FentaVex.Mobile.ViewModels
 
         private int currentPageIndex;
         private bool _canLoadMore;
+        // Counts the loads of a first page, so a page of a list that has since been replaced is
+        // dropped.
+        private int _loadVersion;
 
         public async void LoadMore()
         {
@@ -288,15 +301,19 @@ namespace FentaVex.Mobile.ViewModels
             IsLoadingMore = true;
             IRemoteWebsite remoteWebsite = _websiteProvider.GetRemoteService(SelectedWebsite.Name);
             currentPageIndex++;
+            var version = _loadVersion;
 
             try
             {
                 var mangas = await remoteWebsite.GetListMangaAtPageAsync(_baseUrl, currentPageIndex);
-                _canLoadMore = mangas.Count > 0;
-                mangas.ForEach(manga =>
+                if (version == _loadVersion)
                 {
-                    Mangas.Add(manga);
-                });
+                    _canLoadMore = mangas.Count > 0;
+                    mangas.ForEach(manga =>
+                    {
+                        Mangas.Add(manga);
+                    });
+                }
 
                 IsLoadingMore = false;
             }
@@ -305,7 +322,7 @@ namespace FentaVex.Mobile.ViewModels
                 IsLoadingMore = false;
                 // Only HTTP failures stop further paging. Other errors leave it enabled, so the
                 // next scroll tries again with the following page index.
-                if (e is System.Net.Http.HttpRequestException)
+                if (e is System.Net.Http.HttpRequestException && version == _loadVersion)
                 {
                     _canLoadMore = false;
                 }

@@ -75,6 +75,11 @@ namespace FentaVex.Mobile.ViewModels
         #region private methods
         private async void Download()
         {
+            // A range picked backwards is downloaded in reading order.
+            if (FromChapter.Index > ToChapter.Index)
+            {
+                (FromChapter, ToChapter) = (ToChapter, FromChapter);
+            }
             var result = await PageDialogService.DisplayAlertAsync(StringResources.Download_Dialog_Title,
                 StringResources.Download_WatchVideo_Message, StringResources.Download_WatchVideo_Action, StringResources.Dialog_Cancel);
             if (result == true)
@@ -82,8 +87,7 @@ namespace FentaVex.Mobile.ViewModels
                 // Load a reward ad
                 _adsService.ShowRewardAd(() =>
                 {
-                    // The count is inclusive: from index 3 to index 7 logs 5 chapters. This
-                    // assumes ToChapter is not before FromChapter.
+                    // The count is inclusive: from index 3 to index 7 logs 5 chapters.
                     AnalyticsService.LogDownloadManga(_manga, ToChapter.Index - FromChapter.Index + 1);
                     // The Requested status is stored before the download manager receives the range.
                     _manga.DownloadStatus = DownloadStatus.Requested;

@@ -185,9 +185,9 @@ namespace FentaVex.Mobile.ViewModels
                     return 2; // Exclude
             });
             var strGenre = string.Join("", strGenreArr);
-            // Outer spaces are trimmed and inner spaces become '+'. For example, " one piece "
-            // becomes "one+piece". No other characters are escaped.
-            var strSearchKey = SearchKey.Trim().Replace(" ", "+");
+            // Outer spaces are trimmed, inner spaces become '+' and other reserved characters are
+            // escaped. For example, " one piece " becomes "one+piece".
+            var strSearchKey = System.Net.WebUtility.UrlEncode(SearchKey.Trim());
             var url = $"https://www.mangareader.net/search/?w={strSearchKey}&rd={MangaType.Value}&status={MangaStatus.Value}&order={SortBy.Value}&genre={strGenre}";
             var navParams = new NavigationParameters
             {

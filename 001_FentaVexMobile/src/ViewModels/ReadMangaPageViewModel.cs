@@ -300,6 +300,9 @@ namespace FentaVex.Mobile.ViewModels
 
         private Task ReadChapterOffline()
         {
+            // Stops an online chapter load that is still running, so it cannot replace these pages.
+            _cts?.Cancel();
+            _cts = null;
             ImageUrls = null;
             CarouselImageUrls = new List<string>();
             DirectoryInfo directory = new DirectoryInfo(DownloadHelper.GetChapterSaveFolder(Manga, CurrentChapter));
@@ -333,12 +336,12 @@ namespace FentaVex.Mobile.ViewModels
 
         private async Task ReadChapterOnline()
         {
+            // Only the latest chapter load keeps a live token. Earlier requests are cancelled.
+            _cts?.Cancel();
+            _cts = new CancellationTokenSource();
+            var cancellationToken = _cts.Token;
             try
             {
-                // Only the latest chapter load keeps a live token. Earlier requests are cancelled.
-                _cts?.Cancel();
-                _cts = new CancellationTokenSource();
-                var cancellationToken = _cts.Token;
                 IsLoading = true;
                 ImageUrls = null;
                 CarouselImageUrls = new List<string>();
@@ -351,6 +354,7 @@ namespace FentaVex.Mobile.ViewModels
                     CarouselImageUrls = new ObservableCollection<string> { LoadingPage, LastPage };
 
                     var imageCount = await _remoteWebsite.GetImageCountAsync(CurrentChapter.Url, cancellationToken);
+                    cancellationToken.ThrowIfCancellationRequested();
                     IsLoading = false;
                     IsLoadingImageUrl = true;
                     for (int i = 1; i <= imageCount; i++)
@@ -358,6 +362,7 @@ namespace FentaVex.Mobile.ViewModels
                         var getImageTask = _remoteWebsite.GetChapterImageUrl(CurrentChapter.Url, i, cancellationToken);
                         // Awaits the one task, so the Result read below does not block.
                         await Task.WhenAll(getImageTask);
+                        cancellationToken.ThrowIfCancellationRequested();
                         var url = getImageTask.Result;
                         var image = new ImageInfo
                         {
@@ -383,6 +388,7 @@ namespace FentaVex.Mobile.ViewModels
                 else
                 {
                     var urls = await _remoteWebsite.GetListImageUrlAsync(CurrentChapter.Url, cancellationToken);
+                    cancellationToken.ThrowIfCancellationRequested();
                     foreach (var url in urls)
                     {
                         AddRefererHeader(url, CurrentChapter.Url);
@@ -404,12 +410,21 @@ namespace FentaVex.Mobile.ViewModels
             }
             catch (Exception)
             {
-                // Any failure, including cancellation, leaves empty lists and skips
-                // UpdateReadProgress, so progress is not saved.
+                // A load that another chapter load has replaced leaves the pages to that one.
+                if (_cts?.Token != cancellationToken)
+                {
+                    return;
+                }
+                // Any other failure, and a cancellation when the page is left, leaves empty lists
+                // and skips UpdateReadProgress, so progress is not saved. A failure is also shown.
                 IsLoading = false;
                 IsLoadingImageUrl = false;
                 ImageUrls = new List<ImageInfo>();
                 CarouselImageUrls = new List<string>();
+                if (!cancellationToken.IsCancellationRequested)
+                {
+                    await DisplayErrorMessage();
+                }
             }
         }
 

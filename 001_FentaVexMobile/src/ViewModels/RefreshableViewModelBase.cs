@@ -1,5 +1,6 @@
 using Prism.Commands;
 using Prism.Navigation;
+using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
@@ -44,8 +45,15 @@ namespace FentaVex.Mobile.ViewModels
 
         protected virtual async void Refresh()
         {
-            await Load();
-            // Cleared only after Load finishes, which ends the refresh indicator.
+            try
+            {
+                await Load();
+            }
+            catch (Exception)
+            {
+                await DisplayErrorMessage();
+            }
+            // Cleared only after Load finishes or fails, which ends the refresh indicator.
             IsRefreshing = false;
         }
     }

@@ -55,9 +55,9 @@ namespace FentaVex.Mobile.ViewModels
         public async override void Initialize(INavigationParameters parameters)
         {
             base.Initialize(parameters);
-            // _website and Title are set only after this delay.
-            await Task.Delay(500);
             _website = parameters["website"] as Website;
+            // Title is set only after this delay.
+            await Task.Delay(500);
             Title = _website.Name;
         }
 

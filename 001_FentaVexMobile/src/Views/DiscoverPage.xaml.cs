@@ -38,6 +38,7 @@ namespace FentaVex.Mobile.Views
                     IconImageSource = "ic_web",
                     Command = ViewModel?.ShowWebViewCommand
                 };
+                ToolbarItems.Add(toolbarItem);
                 toolbarItem = new()
                 {
                     IconImageSource = "ic_search",
@@ -51,8 +52,8 @@ namespace FentaVex.Mobile.Views
                 };
                 ToolbarItems.Add(toolbarItem);
 
-                // A website with no extra lists gets only search and filter. An empty list adds
-                // nothing either.
+                // A website with no extra lists gets only web view, search and filter. An empty
+                // list adds nothing either.
                 if (website?.OtherMangaLists is not null)
                 {
                     foreach (var quickUrl in website.OtherMangaLists)

@@ -34,7 +34,7 @@ namespace FentaVex.Mobile.Views
         private void Genre_Tapped(object sender, EventArgs e)
         {
             if (sender is Element view)
-                ViewModel?.ShowAuthorCommand.TryExecute(view.BindingContext);
+                ViewModel?.ShowGenreCommand.TryExecute(view.BindingContext);
         }
 
         private void GenreFlexLayout_ItemTapped(object sender, ItemTappedEventArgs e)

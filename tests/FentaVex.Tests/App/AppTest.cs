@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using FentaVex.Host;
 using FentaVex.Mobile.ViewModels;
+using FentaVex.Sites;
 using FentaVex.Tests.Core;
 using Prism.Ioc;
 using Prism.Navigation;
@@ -45,6 +48,24 @@ public abstract class AppTest(SitesFixture sites) : IAsyncLifetime
         Phone.Loop.Join();
         Directory.Delete(_dataFolder, true);
         return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// Holds the requests for the addresses it is given until released, so that a load can be
+    /// cancelled or overtaken midway.
+    /// </summary>
+    protected sealed class HeldRequests(string baseUrl, Func<Uri, bool> holds) : SitesHandler(baseUrl)
+    {
+        public TaskCompletionSource Release { get; } = new();
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            if (holds(request.RequestUri))
+            {
+                await Release.Task.WaitAsync(cancellationToken);
+            }
+            return await base.SendAsync(request, cancellationToken);
+        }
     }
 
     protected T Resolve<T>() => Phone.App.Container.Resolve<T>();

@@ -81,6 +81,30 @@ public class BrowseTests(SitesFixture sites) : AppTest(sites)
         Assert.Equal("Nettruyen", AppSettings.DefaultWebsite);
         var quickLists = await Ui(() => Phone.ShownPage.ToolbarItems.Where(x => x.Order == ToolbarItemOrder.Secondary).Select(x => x.Text).ToArray());
         Assert.Equal(["Hot", "Top All", "Top Tháng", "Top Tuần", "Top Ngày", "Truyện Full", "Yêu Thích"], quickLists);
+        var icons = await Ui(() => Phone.ShownPage.ToolbarItems.Where(x => x.Order != ToolbarItemOrder.Secondary).Select(x => ((FileImageSource)x.IconImageSource).File).ToArray());
+        Assert.Equal(["ic_web", "ic_search", "ic_filter"], icons);
+    }
+
+    [Fact]
+    public async Task Pages_of_a_list_that_was_replaced_while_they_loaded_are_dropped()
+    {
+        var held = new HeldRequests(SitesUrl, x => x.Host == "manganato.com");
+        HttpClientHelper.HttpClientHandler = held;
+        await Run(Discover.LoadMoreCommand);
+        await Run(Discover.RefreshCommand);
+        await Run(Discover.ShowWebsiteCommand, Discover.Websites.Single(x => x.Name == "Nettruyen"));
+        await Until(() => Discover.Mangas?.FirstOrDefault()?.Website == "Nettruyen");
+        // Every site lists the same titles, so the addresses tell the sites apart.
+        var shown = Discover.Mangas.Select(x => x.Url).ToArray();
+        held.Release.SetResult();
+        await Until(() => !Discover.IsLoadingMore);
+        await Task.Delay(500);
+
+        Assert.Equal(shown, Discover.Mangas.Select(x => x.Url));
+        Assert.False(Discover.IsLoading);
+        await Run(Discover.LoadMoreCommand);
+        await Until(() => !Discover.IsLoadingMore && Discover.Mangas.Count > shown.Length);
+        Assert.Equal(Names.Length, Names.Distinct().Count());
     }
 
     [Fact]

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Threading;
 using System.Threading.Tasks;
 using FentaVex.Core.Common;
 using FentaVex.Core.Net;
@@ -89,21 +87,26 @@ public class ReadTests(SitesFixture sites) : AppTest(sites)
         Assert.True(await Ui(() => reader.FindByName<View>("Header").IsVisible && !button.IsVisible));
     }
 
-    /// <summary>
-    /// Holds every image request until released, so a download can be cancelled midway.
-    /// </summary>
-    private sealed class HeldImages(string baseUrl) : SitesHandler(baseUrl)
+    [Fact]
+    public async Task A_downloaded_chapter_opened_while_another_loads_keeps_its_own_pages()
     {
-        public TaskCompletionSource Release { get; } = new();
+        var page = await OpenManga("Red Comet Academy");
+        var held = new HeldRequests(SitesUrl, x => x.AbsolutePath.EndsWith("/chapter-1"));
+        HttpClientHelper.HttpClientHandler = held;
+        // Chapter 2 as a download leaves it: its page in its folder, and marked downloaded.
+        var file = Path.Combine(Directory.CreateDirectory(DownloadHelper.GetChapterSaveFolder(page.Manga, page.Manga.Chapters[1])).FullName, "0001.png");
+        File.WriteAllBytes(file, Png.Page("red-comet-academy", 2, 1));
+        page.Manga.Chapters[1].IsDownloaded = true;
 
-        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            if (request.RequestUri.AbsolutePath.EndsWith(".png"))
-            {
-                await Release.Task.WaitAsync(cancellationToken);
-            }
-            return await base.SendAsync(request, cancellationToken);
-        }
+        await Run(page.ReadNowCommand);
+        await Until(() => Reader is { IsLoading: true, CurrentChapter.Name: "Chapter 1" });
+        await Run(Reader.ReadNextChaterCommand);
+        held.Release.SetResult();
+        await Task.Delay(500);
+
+        Assert.Equal("Chapter 2", Reader.CurrentChapter.Name);
+        Assert.Equal([file], Reader.ImageUrls.Select(x => x.Url));
+        Assert.False(Reader.IsLoading);
     }
 
     private async Task<MangaPageViewModel> Download(string name)
@@ -133,7 +136,7 @@ public class ReadTests(SitesFixture sites) : AppTest(sites)
     [Fact]
     public async Task Cancelling_from_the_manga_page_stops_the_download()
     {
-        var held = new HeldImages(SitesUrl);
+        var held = new HeldRequests(SitesUrl, x => x.AbsolutePath.EndsWith(".png"));
         HttpClientHelper.HttpClientHandler = held;
         var page = await Download("Red Comet Academy");
         await Run(page.DownloadCommand);
