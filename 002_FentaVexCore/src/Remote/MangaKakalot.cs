@@ -58,8 +58,9 @@ namespace FentaVex.Core.Remote
 
         public override Task<IList<Manga>> Search(string key, CancellationToken cancellationToken = default)
         {
-            // Spaces become underscores, so "one piece" searches "/search/story/one_piece".
-            key = key.Trim().Replace(" ", "_");
+            // Spaces become underscores, so "one piece" searches "/search/story/one_piece". Other
+            // reserved characters are escaped.
+            key = Uri.EscapeDataString(key.Trim().Replace(" ", "_"));
             var url = "https://mangakakalot.com/search/story/" + key;
             return CrawlMangasInPage(url, cancellationToken);
         }
@@ -96,7 +97,7 @@ namespace FentaVex.Core.Remote
             {
                 nodes = doc.DocumentNode.SelectSingleNode("//div[@id='vungdoc']")?.SelectNodes("img");
             }
-            return nodes.Select(node =>
+            return nodes?.Select(node =>
             {
                 string src = node.Attributes["data-src"]?.Value;
                 if (src == null)
@@ -104,7 +105,7 @@ namespace FentaVex.Core.Remote
                     src = node.Attributes["src"]?.Value;
                 }
                 return GetFullUrl(src);
-            }).ToList();
+            }).ToList() ?? new List<string>();
         }
 
         public override async Task<Manga> GetMangaAsync(string url, CancellationToken cancellationToken = default)
@@ -189,10 +190,10 @@ namespace FentaVex.Core.Remote
                 {
                     Url = GetFullUrl(node.Attributes["href"].Value),
                     Name = node.InnerText.Trim()
-                }).Reverse().ToList();
+                }).Reverse().ToList() ?? new List<Entities.Chapter>();
 
 
-            // If the chapter container is missing, Chapters is null and this loop throws.
+            // A missing chapter container gives an empty list.
             for (int i = 0; i < manga.Chapters.Count(); i++)
             {
                 manga.Chapters[i].Index = i + 1;
@@ -244,9 +245,9 @@ namespace FentaVex.Core.Remote
             manga.Url = GetFullUrl(mangaLink.Attributes["href"].Value);
 
             var img = mangaLink.SelectSingleNode("img");
-            // The link must contain an img, since the alt text is read without a null check.
+            // A link without an img leaves the thumbnail and name null.
             manga.Thumbnail = GetFullUrl(img?.Attributes["data-src"]?.Value ?? img?.Attributes["src"]?.Value);
-            manga.Name = img.Attributes["alt"].Value;
+            manga.Name = img?.Attributes["alt"]?.Value;
             manga.Website = Website.Name;
 
             return manga;

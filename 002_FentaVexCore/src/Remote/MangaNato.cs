@@ -50,9 +50,9 @@ namespace FentaVex.Core.Remote
         }
         public override Task<IList<Manga>> Search(string key, CancellationToken cancellationToken = default)
         {
-            // Search terms go in the path with spaces turned into underscores. For example, " one
-            // piece " becomes "one_piece".
-            key = key.Trim().Replace(" ", "_");
+            // Search terms go in the path with spaces turned into underscores and other reserved
+            // characters escaped. For example, " one piece " becomes "one_piece".
+            key = Uri.EscapeDataString(key.Trim().Replace(" ", "_"));
             var url = $"https://manganato.com/search/story/{key}";
             return CrawlMangasInPage(url, cancellationToken);
         }
@@ -122,8 +122,8 @@ namespace FentaVex.Core.Remote
             }
 
             // "data-src" is preferred over "src", so a lazily loaded image yields its real address
-            // rather than a placeholder.
-            return imgCollection.Select(node => GetFullUrl(node.Attributes[ "data-src" ]?.Value ?? node.Attributes[ "src" ]?.Value)).ToList();
+            // rather than a placeholder. A page with neither layout gives an empty list.
+            return imgCollection?.Select(node => GetFullUrl(node.Attributes[ "data-src" ]?.Value ?? node.Attributes[ "src" ]?.Value)).ToList() ?? new List<string>();
         }
 
         public override async Task<Manga> GetMangaAsync(string url, CancellationToken cancellationToken = default)
@@ -208,7 +208,7 @@ namespace FentaVex.Core.Remote
                 {
                     Url = GetFullUrl(node.Attributes[ "href" ].Value),
                     Name = node.InnerText.Trim()
-                }).Reverse().ToList();
+                }).Reverse().ToList() ?? new List<Chapter>();
 
             // Index is 1-based: the first chapter after reversing gets 1 and the last gets the
             // count.
@@ -280,7 +280,7 @@ namespace FentaVex.Core.Remote
             var imgTag = aTag.SelectSingleNode("img");
             // Thumbnails prefer the lazy-load "data-src" address, the same as chapter images.
             newManga.Thumbnail = GetFullUrl(imgTag?.Attributes[ "data-src" ]?.Value ?? imgTag?.Attributes[ "src" ]?.Value);
-            newManga.Name = imgTag.Attributes[ "alt" ].Value;
+            newManga.Name = imgTag?.Attributes[ "alt" ]?.Value;
             // The hot flag is true only when the item contains an element with class
             // "genres-item-hot".
             newManga.IsHot = mangaNode.SelectSingleNode(".//*[@class='genres-item-hot']") != null;

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Net.Http;
+using System.Net;
 using HtmlAgilityPack;
 using FentaVex.Core.Remote;
 
@@ -70,8 +71,8 @@ namespace FentaVex.Core.Remote
 
         public override async Task<IList<Manga>> Search(string key, CancellationToken cancellationToken = default(CancellationToken))
         {
-            // Spaces become '+' for the query string; nothing else in the key is escaped.
-            key = key.Trim().Replace(" ", "+");
+            // Spaces become '+' for the query string; other reserved characters are escaped.
+            key = WebUtility.UrlEncode(key.Trim());
             var baseUrl = "https://www.mangareader.net/search/?nsearch=" + key + "&msearch=";
             return await CrawlMangasInPage(baseUrl, cancellationToken, true);
         }
@@ -149,10 +150,9 @@ namespace FentaVex.Core.Remote
             })?.ToList();
             if (manga.Genres == null)
                 manga.Genres = new List<Genre>();
-            // Unlike the other fields this is not null-guarded: a page without the 'd46' block
-            // throws here.
+            // A page without the 'd46' block leaves the description null.
             var decNode = doc.DocumentNode.SelectSingleNode(".//div[@class='d46']/p[1]");
-            manga.Description = decNode.InnerText;
+            manga.Description = decNode?.InnerText;
             var chapterNodes = doc.DocumentNode.SelectSingleNode("//table[@class='d48']")
                 ?.SelectNodes(".//tr[position() > 1]/td[1]");
             var chapters = chapterNodes?.Select(node => new Chapter()

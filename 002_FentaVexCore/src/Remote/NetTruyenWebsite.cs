@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Net.Http;
+using System.Net;
 using HtmlAgilityPack;
 
 namespace FentaVex.Core.Remote
@@ -54,8 +55,8 @@ namespace FentaVex.Core.Remote
 
         public override Task<IList<Manga>> Search(string key, CancellationToken cancellationToken = default(CancellationToken))
         {
-            // Spaces become '+'; other characters in the key are passed through unescaped.
-            key = key.Trim().Replace(" ", "+");
+            // Spaces become '+'; other reserved characters in the key are escaped.
+            key = WebUtility.UrlEncode(key.Trim());
             var baseUrl = "http://www.nettruyen.com/tim-truyen?keyword=" + key;
             return CrawlMangasInPage(baseUrl, cancellationToken);
         }
@@ -94,9 +95,8 @@ namespace FentaVex.Core.Remote
             var doc = await LoadDocumentFormWebAsync(url, token);
             var listImgUi = doc.DocumentNode.SelectSingleNode("//div[@class='reading-detail box_doc']")
                 ?.SelectNodes(".//div[@class='page-chapter']/img");
-            // When the reading block or its images are missing, list is null and the Remove loop
-            // below throws.
-            var list = listImgUi?.Select(node => node.Attributes["src"].Value)?.Select(img => GetFullUrl(img)).ToList();
+            // When the reading block or its images are missing, the list is empty.
+            var list = listImgUi?.Select(node => node.Attributes["src"].Value)?.Select(img => GetFullUrl(img)).ToList() ?? new List<string>();
             foreach (var ignoreImage in IgnoreImages)
             {
                 list.Remove(ignoreImage);
@@ -150,22 +150,22 @@ namespace FentaVex.Core.Remote
             // The view count row is found by its label; a missing row passes null to ConvertToInt.
             var viewNode = ulInfoNode.SelectNodes(".//li").FirstOrDefault(x => x.InnerText.Contains("Lượt xem"))?.InnerText;
             manga.ReadCount = viewNode.ConvertToInt();
-            var genresNodes = ulInfoNode.SelectNodes(".//*[contains(@class,'kind')]").Descendants("a");
-            manga.Genres = genresNodes.Select(node => new Genre
+            var genresNodes = ulInfoNode.SelectNodes(".//*[contains(@class,'kind')]")?.Descendants("a");
+            manga.Genres = genresNodes?.Select(node => new Genre
             {
                 Name = node.InnerText,
                 Url = GetFullUrl(node.Attributes["href"].Value)
-            }).ToList();
+            }).ToList() ?? new List<Genre>();
             var decNode = doc.DocumentNode.SelectSingleNode("//div[@class='detail-content']/p");
-            manga.Description = decNode.InnerText;
-            var chaptersLi = doc.DocumentNode.SelectSingleNode(".//div[@id='nt_listchapter']//nav//ul").Descendants("a");
+            manga.Description = decNode?.InnerText;
+            var chaptersLi = doc.DocumentNode.SelectSingleNode(".//div[@id='nt_listchapter']//nav//ul")?.Descendants("a");
             // The site lists newest chapters first; reversing makes the oldest chapter Index 1,
             // matching the 1-based order used elsewhere.
-            var chapters = chaptersLi.Select(node => new Chapter()
+            var chapters = chaptersLi?.Select(node => new Chapter()
             {
                 Url = GetFullUrl(node.Attributes["href"].Value),
                 Name = node.InnerText,
-            }).Reverse().ToList();
+            }).Reverse().ToList() ?? new List<Chapter>();
             for (int i = 0; i < chapters.Count; i++)
             {
                 chapters[i].Index = i + 1;

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Net;
 
 namespace FentaVex.Core.Remote
 {
@@ -45,8 +46,8 @@ namespace FentaVex.Core.Remote
         public override Task<IList<Manga>> Search(string key, CancellationToken cancellationToken = default)
         {
             // Inner spaces become "+" for the query string, so "bat man" becomes
-            // "keyword=bat+man". No other characters are escaped.
-            key = key.Trim().Replace(" ", "+");
+            // "keyword=bat+man". Other reserved characters are escaped.
+            key = WebUtility.UrlEncode(key.Trim());
             var url = $"https://readcomiconline.li/Search/Comic?keyword={key}";
             return CrawlMangasInPage(url, cancellationToken);
         }
@@ -155,9 +156,8 @@ namespace FentaVex.Core.Remote
             manga.ReadCount = readCountText.ConvertToInt();
 
             var genreContainerNode = infoNodeList.FirstOrDefault(x => x.InnerText.Contains("Genres:"))?.Descendants("a");
-            // Unlike authors, this line has no null guard, so a page without a "Genres:" line
-            // throws here.
-            manga.Genres = genreContainerNode.Select(node => new Genre() { Name = node.InnerText, Url = GetFullUrl(node.Attributes["href"].Value) }).ToList();
+            // A page without a "Genres:" line gives an empty list.
+            manga.Genres = genreContainerNode?.Select(node => new Genre() { Name = node.InnerText, Url = GetFullUrl(node.Attributes["href"].Value) }).ToList() ?? new List<Genre>();
 
             var descriptionNode = infoNode.SelectSingleNode(".//div[contains(@class, 'section')][2]");
             manga.Description = descriptionNode?.InnerText.Trim().Decode();
@@ -165,11 +165,11 @@ namespace FentaVex.Core.Remote
             // The site lists chapters newest first; reversing puts the oldest first so the 1-based
             // Index runs in reading order. For example, with 3 links the last one listed gets
             // Index 1.
-            List<Chapter> chapters = chapterContainerNode.SelectSingleNode(".//ul[contains(@class, 'list')]")
+            List<Chapter> chapters = chapterContainerNode.SelectSingleNode(".//ul[contains(@class, 'list')]")?
                 .Descendants("a")
                 .Select(node => new Chapter() { Url = GetFullUrl(node.Attributes["href"].Value), Name = node.InnerText })
                 .Reverse()
-                .ToList();
+                .ToList() ?? new List<Chapter>();
 
             for (int i = 0; i < chapters.Count(); i++)
             {

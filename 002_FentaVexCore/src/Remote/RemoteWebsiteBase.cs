@@ -94,7 +94,7 @@ namespace FentaVex.Core.Remote
         /// </summary>
         protected async Task<HtmlDocument> LoadDocumentFormWebAsync(string url, CancellationToken cancellation = default)
         {
-            var response = await _client.GetAsync(url, cancellation);
+            using var response = await _client.GetAsync(url, cancellation);
             response.EnsureSuccessStatusCode();
 
             var documentStream = await response.Content.ReadAsStreamAsync();

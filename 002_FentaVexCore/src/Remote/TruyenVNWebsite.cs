@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Net;
 
 namespace FentaVex.Core.Remote
 {
@@ -43,8 +44,9 @@ namespace FentaVex.Core.Remote
 
         public override Task<IList<Manga>> Search(string key, CancellationToken cancellationToken = default)
         {
-            // Spaces become '+', as on the other Vietnamese site.
-            key = key.Trim().Replace(" ", "+");
+            // Spaces become '+' and other reserved characters are escaped, as on the other
+            // Vietnamese site.
+            key = WebUtility.UrlEncode(key.Trim());
             return CrawlMangasInPage("https://truyenvn.com/?s=" + key + "&post_type=wp-manga", cancellationToken);
         }
 
@@ -60,9 +62,9 @@ namespace FentaVex.Core.Remote
         {
             var doc = await LoadDocumentFormWebAsync(url, token);
             // Lazily loaded pages keep the real address in data-src.
-            return doc.DocumentNode.SelectNodes("//div[@class='reading-content']//img")
+            return doc.DocumentNode.SelectNodes("//div[@class='reading-content']//img")?
                 .Select(node => GetFullUrl((node.Attributes["data-src"]?.Value ?? node.Attributes["src"].Value).Trim()))
-                .ToList();
+                .ToList() ?? new List<string>();
         }
 
         public override async Task<Manga> GetMangaAsync(string url, CancellationToken cancellationToken = default)

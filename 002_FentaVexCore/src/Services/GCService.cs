@@ -10,7 +10,7 @@ namespace FentaVex.Core.Services
     public static class GCService
     {
         private static Timer _timer;
-        private static bool _hasRequest;
+        private static volatile bool _hasRequest;
         private static bool _isStarted;
         private static bool _isStopped;
 
@@ -56,11 +56,12 @@ namespace FentaVex.Core.Services
         {
             if (_hasRequest)
             {
+                // Cleared first, so a request made while collecting is served on the next tick.
+                _hasRequest = false;
                 GC.Collect();
                 // The second collection reclaims objects whose finalizers ran during the wait.
                 GC.WaitForPendingFinalizers();
                 GC.Collect();
-                _hasRequest = false;
             }
         }
     }

@@ -19,15 +19,17 @@ namespace FentaVex.Tests.Core;
 /// <summary>Jobs 22 and 23: Core rules that need no site.</summary>
 public class CoreRuleTests
 {
-    /// <summary>Records the addresses asked for and answers each with a page without items.</summary>
-    private sealed class RecordingHandler : HttpClientHandler
+    /// <summary>
+    /// Records the addresses asked for and answers each with the page given, by default a page
+    /// without items.
+    /// </summary>
+    private sealed class RecordingHandler(string page = "<html><body><div class=\"item-list\"></div></body></html>") : HttpClientHandler
     {
         public List<string> Urls { get; } = [];
 
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             Urls.Add(request.RequestUri!.OriginalString);
-            var page = "<html><body><div class=\"item-list\"></div></body></html>";
             return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(page) });
         }
     }
@@ -74,6 +76,39 @@ public class CoreRuleTests
 
         Assert.Equal(expected, Assert.Single(recorder.Urls));
         Assert.Empty(found);
+    }
+
+    /// <summary>site, and a title's page in its markup that has neither genres nor chapters.</summary>
+    public static TheoryData<string, string> BareTitles => new()
+    {
+        { "MangaNato", "<div class='panel-story-info'><div class='story-info-right'></div></div>" },
+        { "MangaKakalot", "<div class='manga-info-top'><ul class='manga-info-text'></ul></div>" },
+        { "ReadComicOnline", "<div class='content space-top'><h3>X</h3><div class='cover'><img src='/x.png'></div><div class='info'><p>Status: Ongoing</p></div></div><div class='content space-top'></div>" },
+    };
+
+    [Theory, MemberData(nameof(BareTitles))]
+    public async Task A_title_without_genres_or_chapters_has_empty_lists(string name, string page)
+    {
+        HttpClientHelper.HttpClientHandler = new RecordingHandler(page);
+        var site = Adapters.Get(name);
+
+        var manga = await site.GetMangaAsync(site.Website.BaseUrl + "/x");
+
+        Assert.Empty(manga.Genres);
+        Assert.Empty(manga.Chapters);
+    }
+
+    [Fact]
+    public async Task MangaNato_reads_a_chapter_without_pages_and_a_list_item_without_an_image()
+    {
+        var site = Adapters.Get("MangaNato");
+        HttpClientHelper.HttpClientHandler = new RecordingHandler();
+        Assert.Empty(await site.GetListImageUrlAsync("https://manganato.com/x/chapter-1"));
+
+        HttpClientHelper.HttpClientHandler = new RecordingHandler("<div class='content-genres-item'><a href='/manga-x'></a></div>");
+        var listed = await site.GetListMangaAtPageAsync(site.Website.MangaListUrl, 1);
+
+        Assert.Equal("https://manganato.com/manga-x", Assert.Single(listed).Url);
     }
 
     [Theory]
