@@ -122,7 +122,7 @@ internal sealed class SystemResourcesProvider : ISystemResourcesProvider
 
 internal sealed class PhoneDeviceInfo : DeviceInfo
 {
-    public override Size PixelScreenSize => new(PlatformServices.ScreenWidth * 2.75, PlatformServices.ScreenHeight * 2.75);
+    public override Size PixelScreenSize => new(PlatformServices.ScreenWidth * ScalingFactor, PlatformServices.ScreenHeight * ScalingFactor);
 
     public override Size ScaledScreenSize => new(PlatformServices.ScreenWidth, PlatformServices.ScreenHeight);
 

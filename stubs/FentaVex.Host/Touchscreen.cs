@@ -157,6 +157,7 @@ public sealed class Touchscreen(Phone phone)
 
     private static string TextOf(Element element) => element switch
     {
+        ToolbarItem item => item.Text ?? item.IconImageSource?.ToString(),
         Label label => label.Text ?? label.FormattedText?.ToString(),
         Button button => button.Text ?? (button.ImageSource as FontImageSource)?.Glyph ?? (button.BackgroundColor == Color.Default ? null : button.BackgroundColor.ToHex()),
         ImageButton button => (button.Source as FontImageSource)?.Glyph,
@@ -187,7 +188,7 @@ public sealed class Touchscreen(Phone phone)
         var screen = new StringBuilder($"== {page.GetType().Name}: {page.Title}\n");
         foreach (var item in page.ToolbarItems)
         {
-            screen.AppendLine($"{{{item.Text ?? item.IconImageSource?.ToString()}}}");
+            screen.AppendLine($"{{{TextOf(item)}}}");
         }
         foreach (var element in Visible(page, false))
         {
@@ -234,11 +235,11 @@ public sealed class Touchscreen(Phone phone)
     private static string Touch(Page page, string text, bool hold)
     {
         var parts = text.Split(" > ", 2);
-        var toolbarItem = page.ToolbarItems.FirstOrDefault(x => Has(x.Text ?? x.IconImageSource?.ToString(), parts[0]));
+        var toolbarItem = page.ToolbarItems.FirstOrDefault(x => Has(TextOf(x), parts[0]));
         if (toolbarItem != null)
         {
             ((IMenuItemController)toolbarItem).Activate();
-            return $"tapped {toolbarItem.Text ?? toolbarItem.IconImageSource?.ToString()}";
+            return $"tapped {TextOf(toolbarItem)}";
         }
         var root = parts.Length > 1 ? FindItem(page, parts[0]) ?? FindElement(page, parts[0]) : FindElement(page, parts[0]) ?? FindItem(page, parts[0]);
         var target = parts.Length > 1 ? FindElement(root, parts[1]) ?? throw new InvalidOperationException($"No {parts[1]} in {parts[0]}") : root;
