@@ -1,6 +1,6 @@
 // Stand-in for the manga sites the Core adapters read, not the real sites: one page writer a
 // site. Each builds its pages from the catalogue, for the request, in the markup that site's
-// adapter in 002_FentaVexCore/src/Remote reads (class names there are matched exactly).
+// adapter in FentaVex.Core/Remote reads (class names there are matched exactly).
 using System.Globalization;
 using System.Text.Json;
 using Microsoft.AspNetCore.Http;
