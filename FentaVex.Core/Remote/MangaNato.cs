@@ -168,7 +168,7 @@ namespace FentaVex.Core.Remote
             // If there is no status row, the series counts as ongoing.
             if (statusNode != null)
             {
-                manga.Status = (MangaStatus)(statusNode.InnerText.Contains("Completed") ? 2 : 0);
+                manga.Status = statusNode.InnerText.Contains("Completed") ? MangaStatus.Completed : MangaStatus.OnGoing;
             }
             else
             {

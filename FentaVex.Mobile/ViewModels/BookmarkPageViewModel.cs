@@ -87,7 +87,6 @@ namespace FentaVex.Mobile.ViewModels
             {
                 { "manga", manga }
             };
-            manga = null;
 
             NavigationService.NavigateAsync("MangaPage", navigationParameters);
         }

@@ -128,7 +128,7 @@ namespace FentaVex.Mobile.ViewModels
             ClearFilterCommand = new DelegateCommand(ClearFilter);
             ShowWebsiteCommand = new DelegateCommand<Website>(ShowWebsite);
             ShowWebsiteListPopupCommand = new DelegateCommand(ShowWebsiteListPopup);
-            HideWebsiteListPopupCommand = new DelegateCommand(HideWebsiteListCommand);
+            HideWebsiteListPopupCommand = new DelegateCommand(HideWebsiteListPopup);
         }
 
         protected override async void OnFirstTimeNavigatedTo(INavigationParameters parameters)
@@ -149,9 +149,9 @@ namespace FentaVex.Mobile.ViewModels
                     // loading anything.
                     SelectedWebsite = Websites.FirstOrDefault(x => x.Name == websiteName);
                 }
-                else if (parameters["website"] is Website website1)
+                else if (website is Website selectedWebsite)
                 {
-                    SelectedWebsite = website1;
+                    SelectedWebsite = selectedWebsite;
                 }
                 else
                 {
@@ -448,7 +448,7 @@ namespace FentaVex.Mobile.ViewModels
         {
             IsWebsiteListPopupVisible = true;
         }
-        private void HideWebsiteListCommand()
+        private void HideWebsiteListPopup()
         {
             IsWebsiteListPopupVisible = false;
         }

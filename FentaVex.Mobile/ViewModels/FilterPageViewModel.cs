@@ -73,10 +73,9 @@ namespace FentaVex.Mobile.ViewModels
                         .GetListGenreAsync();
                 IsLoading = false;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // The exception itself is discarded; the user only gets the generic error dialog.
-                _ = e;
                 IsLoading = false;
                 await DisplayErrorMessage();
             }

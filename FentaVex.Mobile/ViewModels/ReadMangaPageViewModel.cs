@@ -239,10 +239,10 @@ namespace FentaVex.Mobile.ViewModels
             // fix animation stuttering on page appear
             // https://github.com/xamarin/Xamarin.Forms/issues/13325
             await Task.Delay(125);
-            Manga = (parameters["manga"] as Manga);
+            Manga = parameters["manga"] as Manga;
             ReadMode = Manga.ReadMode;
 
-            var chapter = (parameters["chapter"] as Chapter);
+            var chapter = parameters["chapter"] as Chapter;
             _remoteWebsite = _websiteProvider.GetRemoteService(Manga.Website);
             await ReadChapter(chapter);
             // Replaced on every visit: genre names, or an empty list, plus the manga name.
@@ -359,11 +359,8 @@ namespace FentaVex.Mobile.ViewModels
                     IsLoadingImageUrl = true;
                     for (int i = 1; i <= imageCount; i++)
                     {
-                        var getImageTask = _remoteWebsite.GetChapterImageUrl(CurrentChapter.Url, i, cancellationToken);
-                        // Awaits the one task, so the Result read below does not block.
-                        await Task.WhenAll(getImageTask);
+                        var url = await _remoteWebsite.GetChapterImageUrl(CurrentChapter.Url, i, cancellationToken);
                         cancellationToken.ThrowIfCancellationRequested();
-                        var url = getImageTask.Result;
                         var image = new ImageInfo
                         {
                             Url = url,

@@ -15,7 +15,7 @@ namespace FentaVex.Mobile.Views
         public DiscoverPage(IAnalyticsService analyticsService)
         {
             InitializeComponent();
-            BindableLayout.SetItemTemplate(WebsiteList, new DataTemplate(new g { root = this }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(WebsiteList, new DataTemplate(new WebsiteItemTemplate { root = this }.LoadDataTemplate));
             _analyticsService = analyticsService;
             // Subscription happens only if InitializeComponent has already set the BindingContext.
             // A view model assigned later is never watched, so the toolbar would not be rebuilt.
@@ -84,7 +84,7 @@ namespace FentaVex.Mobile.Views
         /// <summary>
         /// The website list's item builder; its bindings reach the view model through root.
         /// </summary>
-        private sealed partial class g
+        private sealed partial class WebsiteItemTemplate
         {
             internal DiscoverPage root;
         }

@@ -6,9 +6,9 @@ namespace FentaVex.Mobile.Views
 	public partial class DownloadPage
 	{
 		/// <summary>
-		/// Null unless BindingContext holds a DownloadedPageViewModel instance.
+		/// Null unless BindingContext holds a DownloadPageViewModel instance.
 		/// </summary>
-		private ViewModels.DownloadedPageViewModel? ViewModel => BindingContext as ViewModels.DownloadedPageViewModel;
+		private ViewModels.DownloadPageViewModel? ViewModel => BindingContext as ViewModels.DownloadPageViewModel;
 		public DownloadPage()
 		{
 			InitializeComponent();

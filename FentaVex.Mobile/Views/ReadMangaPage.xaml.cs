@@ -22,7 +22,7 @@ namespace FentaVex.Mobile.Views
             InitializeComponent();
 
             // The item templates are built by the page's template builders.
-            VerticalList.ItemTemplate = new DataTemplate(new t { parentValues = new object[] { VerticalList, this } }.LoadDataTemplate);
+            VerticalList.ItemTemplate = new DataTemplate(new ImageItemTemplate { parentValues = new object[] { VerticalList, this } }.LoadDataTemplate);
             ChapterListView.ItemTemplate = CreateChapterTemplate();
             CarouselImages.ItemTemplate = new CarouselTemplateSelector
             {
@@ -39,7 +39,7 @@ namespace FentaVex.Mobile.Views
         /// <summary>
         /// The vertical list's item builder; it looks up its converter in the parents it is given.
         /// </summary>
-        private sealed partial class t
+        private sealed partial class ImageItemTemplate
         {
             internal object[] parentValues;
         }
@@ -168,7 +168,7 @@ namespace FentaVex.Mobile.Views
             CarouselImages.IsSwipeEnabled = scale <= 1;
         }
 
-        void PinchToZoomContainer_PinchStarted(double obj)
+        void PinchToZoomContainer_PinchStarted(double scale)
         {
             // Swiping is turned off as soon as a pinch begins, so the carousel does not change
             // page under the fingers mid-gesture.

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FentaVex.Mobile.Views;
 
-[XamlFilePath("Views\\BookmarkPage.xaml")]
 public partial class BookmarkPage : ContentPage
 {
     private View CreateMangaItemView()

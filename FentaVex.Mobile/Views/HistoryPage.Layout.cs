@@ -86,7 +86,7 @@ namespace FentaVex.Mobile.Views
       rootGrid.Children.Add(refreshView);
 
       // Manga popup
-      mangaPopup.BackgroundColor = new Color(0d, 0d, 0d, 0.501960813999176);
+      mangaPopup.BackgroundColor = Color.FromHex("#80000000");
       mangaPopup.SetBinding(VisualElement.IsVisibleProperty, "IsMangaPopupVisible");
       mangaPopup.RowSpacing = 0d;
       mangaPopup.VerticalOptions = LayoutOptions.FillAndExpand;

@@ -5,7 +5,7 @@ namespace FentaVex.Mobile.Views
 {
     public partial class DiscoverPage : ContentPage
     {
-        private sealed partial class g
+        private sealed partial class WebsiteItemTemplate
         {
             /// <summary>
             /// Builds one row: column 0 takes the remaining width for the name, column 1 is fixed
