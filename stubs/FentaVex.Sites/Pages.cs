@@ -18,7 +18,7 @@ public sealed record SiteRequest(string[] Path, IQueryCollection Query)
 
 internal abstract class Site(Catalogue catalogue, string origin)
 {
-    protected readonly Catalogue C = catalogue;
+    protected readonly Catalogue Catalogue = catalogue;
     protected static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
     /// <summary>The site's fixed address in its adapter, such as "https://manganato.com".</summary>
@@ -33,10 +33,10 @@ internal abstract class Site(Catalogue catalogue, string origin)
     protected string Image(Title t, int chapter, int page) => $"{Origin}/img/{t.Slug}/{chapter}/{page}.png";
 
     /// <summary>Text and attribute values; addresses are written raw, as the adapters read them raw.</summary>
-    protected static string E(string s) => (s ?? "").Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+    protected static string Escape(string text) => (text ?? "").Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
 
     protected static string Doc(string title, string body) =>
-        $"<!DOCTYPE html>\n<html><head><meta charset=\"utf-8\"><title>{E(title)}</title></head>\n<body>\n{body}\n</body></html>\n";
+        $"<!DOCTYPE html>\n<html><head><meta charset=\"utf-8\"><title>{Escape(title)}</title></head>\n<body>\n{body}\n</body></html>\n";
 
     protected static string Each<T>(IEnumerable<T> items, Func<T, string> write, string separator = "\n") =>
         string.Join(separator, items.Select(write));
@@ -62,17 +62,17 @@ internal abstract class Site(Catalogue catalogue, string origin)
     };
 }
 
-internal sealed class MangaNatoSite(Catalogue c) : Site(c, "https://manganato.com")
+internal sealed class MangaNatoSite(Catalogue catalogue) : Site(catalogue, "https://manganato.com")
 {
     public override string Render(SiteRequest r) => r.Path switch
     {
-        ["genre-all", .. var rest] when Paged(rest) is int page => List("content-genres-item", Quick(r, C.Titles), page),
+        ["genre-all", .. var rest] when Paged(rest) is int page => List("content-genres-item", Quick(r, Catalogue.Titles), page),
         [var g, .. var rest] when Num(g, "genre-") > 0 && Paged(rest) is int page =>
-            List("content-genres-item", Quick(r, C.Titles.InGenre(C.Genres.FirstOrDefault(x => x.Nato == Num(g, "genre-"))?.Name)), page),
-        ["search", "story", var key, .. var rest] when Paged(rest) is int page => List("search-story-item", C.Titles.Named(key.Replace('_', ' ')), page),
-        ["author", "story", var author, .. var rest] when Paged(rest) is int page => List("content-genres-item", C.Titles.ByAuthor(author), page),
-        [var m] when m.StartsWith("manga-") => Detail(C.Find(m[6..])),
-        [var m, var ch] when m.StartsWith("manga-") => Chapter(C.Find(m[6..]), Num(ch, "chapter-")),
+            List("content-genres-item", Quick(r, Catalogue.Titles.InGenre(Catalogue.Genres.FirstOrDefault(x => x.Nato == Num(g, "genre-"))?.Name)), page),
+        ["search", "story", var key, .. var rest] when Paged(rest) is int page => List("search-story-item", Catalogue.Titles.Named(key.Replace('_', ' ')), page),
+        ["author", "story", var author, .. var rest] when Paged(rest) is int page => List("content-genres-item", Catalogue.Titles.ByAuthor(author), page),
+        [var m] when m.StartsWith("manga-") => Detail(Catalogue.Find(m[6..])),
+        [var m, var ch] when m.StartsWith("manga-") => Chapter(Catalogue.Find(m[6..]), Num(ch, "chapter-")),
         _ => null
     };
 
@@ -88,26 +88,26 @@ internal sealed class MangaNatoSite(Catalogue c) : Site(c, "https://manganato.co
     private string List(string itemClass, IEnumerable<Title> titles, int page) => Doc("Manga list", $"""
         <div class="panel-content-genres">
         {Each(titles.PageOf(page), t => $"""
-        <div class="{itemClass}"><a class="genres-item-img" href="{Url(t)}" title="{E(t.Name)}"><img class="img-loading" src="{Cover(t)}" alt="{E(t.Name)}">{(t.Hot ? "<em class=\"genres-item-hot\"></em>" : "")}</a>
-        <div class="genres-item-info"><h3><a class="genres-item-name" href="{Url(t)}">{E(t.Name)}</a></h3><a class="genres-item-chap" href="{ChapterUrl(t, t.Chapters.Length)}">Chapter {t.Chapters.Length}</a>
-        <span class="genres-item-view">{Short(t.Views)}</span><div class="genres-item-description">{E(t.Description)}</div></div></div>
+        <div class="{itemClass}"><a class="genres-item-img" href="{Url(t)}" title="{Escape(t.Name)}"><img class="img-loading" src="{Cover(t)}" alt="{Escape(t.Name)}">{(t.Hot ? "<em class=\"genres-item-hot\"></em>" : "")}</a>
+        <div class="genres-item-info"><h3><a class="genres-item-name" href="{Url(t)}">{Escape(t.Name)}</a></h3><a class="genres-item-chap" href="{ChapterUrl(t, t.Chapters.Length)}">Chapter {t.Chapters.Length}</a>
+        <span class="genres-item-view">{Short(t.Views)}</span><div class="genres-item-description">{Escape(t.Description)}</div></div></div>
         """)}
         </div>
         """);
 
     private string Detail(Title t) => t == null ? null : Doc(t.Name, $"""
         <div class="panel-story-info">
-        <div class="story-info-left"><span class="info-image"><img class="img-loading" src="{Cover(t)}" alt="{E(t.Name)}" title="{E(t.Name)}"></span></div>
-        <div class="story-info-right"><h1>{E(t.Name)}</h1>
+        <div class="story-info-left"><span class="info-image"><img class="img-loading" src="{Cover(t)}" alt="{Escape(t.Name)}" title="{Escape(t.Name)}"></span></div>
+        <div class="story-info-right"><h1>{Escape(t.Name)}</h1>
         <table class="variations-tableInfo"><tbody>
-        <tr><td class="table-label">Author(s) :</td><td class="table-value">{Each(t.Authors, a => $"<a class=\"a-h\" href=\"{Origin}/author/story/{Catalogue.Slug(a)}\">{E(a)}</a>", " - ")}</td></tr>
+        <tr><td class="table-label">Author(s) :</td><td class="table-value">{Each(t.Authors, a => $"<a class=\"a-h\" href=\"{Origin}/author/story/{Catalogue.Slug(a)}\">{Escape(a)}</a>", " - ")}</td></tr>
         <tr><td class="table-label">Status :</td><td class="table-value">{(t.Completed ? "Completed" : "Ongoing")}</td></tr>
-        <tr><td class="table-label">Genres :</td><td class="table-value">{Each(t.Genres, g => $"<a class=\"a-h\" href=\"{Origin}/genre-{C.Genres.First(x => x.Name == g).Nato}\">{E(g)}</a>", " - ")}</td></tr>
+        <tr><td class="table-label">Genres :</td><td class="table-value">{Each(t.Genres, g => $"<a class=\"a-h\" href=\"{Origin}/genre-{Catalogue.Genres.First(x => x.Name == g).Nato}\">{Escape(g)}</a>", " - ")}</td></tr>
         </tbody></table>
         <div class="story-info-right-extent"><p><span class="stre-label">Updated :</span><span class="stre-value">{t.Added}</span></p><p><span class="stre-label">View :</span><span class="stre-value">{Short(t.Views)}</span></p></div>
         </div>
         <div class="panel-story-info-description" id="panel-story-info-description"><h3>Description :</h3>
-        {E(t.Description)}</div>
+        {Escape(t.Description)}</div>
         </div>
         <div class="panel-story-chapter-list"><ul class="row-content-chapter">
         {Each(NewestFirst(t), n => $"<li class=\"a-h\"><a class=\"chapter-name text-nowrap\" href=\"{ChapterUrl(t, n)}\">Chapter {n}</a><span class=\"chapter-time\">{t.Added}</span></li>")}
@@ -115,26 +115,26 @@ internal sealed class MangaNatoSite(Catalogue c) : Site(c, "https://manganato.co
         """);
 
     private string Chapter(Title t, int n) => t == null || !t.HasChapter(n) ? null : Doc($"{t.Name} Chapter {n}", $"""
-        <div class="panel-breadcrumb"><a href="{Url(t)}">{E(t.Name)}</a> Chapter {n}</div>
+        <div class="panel-breadcrumb"><a href="{Url(t)}">{Escape(t.Name)}</a> Chapter {n}</div>
         <div class="container-chapter-reader">
-        {Each(Pages(t, n), p => $"<img src=\"{Image(t, n, p)}\" alt=\"{E(t.Name)} Chapter {n} page {p}\">")}
+        {Each(Pages(t, n), p => $"<img src=\"{Image(t, n, p)}\" alt=\"{Escape(t.Name)} Chapter {n} page {p}\">")}
         </div>
         """);
 }
 
-internal sealed class MangaKakalotSite(Catalogue c) : Site(c, "https://mangakakalot.com")
+internal sealed class MangaKakalotSite(Catalogue catalogue) : Site(catalogue, "https://mangakakalot.com")
 {
     public override string Render(SiteRequest r)
     {
         var page = r.Int("page", 1);
         return r.Path switch
         {
-            [] => Doc("Home", Categories() + Items("list-truyen-item-wrap", C.Titles, 1)),
+            [] => Doc("Home", Categories() + Items("list-truyen-item-wrap", Catalogue.Titles, 1)),
             ["manga_list"] => Doc("Manga list", Items("list-truyen-item-wrap", MangaList(r), page)),
-            ["search", "story", var key] => Doc("Search", Items("story_item", C.Titles.Named(key.Replace('_', ' ')), page)),
-            ["search", "author", var author] => Doc("Author", Items("story_item", C.Titles.ByAuthor(author), page)),
-            ["manga", var slug] => Detail(C.Find(slug)),
-            ["chapter", var slug, var ch] => Chapter(C.Find(slug), Num(ch, "chapter_")),
+            ["search", "story", var key] => Doc("Search", Items("story_item", Catalogue.Titles.Named(key.Replace('_', ' ')), page)),
+            ["search", "author", var author] => Doc("Author", Items("story_item", Catalogue.Titles.ByAuthor(author), page)),
+            ["manga", var slug] => Detail(Catalogue.Find(slug)),
+            ["chapter", var slug, var ch] => Chapter(Catalogue.Find(slug), Num(ch, "chapter_")),
             _ => null
         };
     }
@@ -143,7 +143,7 @@ internal sealed class MangaKakalotSite(Catalogue c) : Site(c, "https://mangakaka
     private IEnumerable<Title> MangaList(SiteRequest r)
     {
         var category = r["category"];
-        var titles = category is "" or "all" ? C.Titles : C.Titles.InGenre(C.Genres.FirstOrDefault(g => g.Nato.ToString(Inv) == category)?.Name);
+        var titles = category is "" or "all" ? Catalogue.Titles : Catalogue.Titles.InGenre(Catalogue.Genres.FirstOrDefault(g => g.Nato.ToString(Inv) == category)?.Name);
         return titles.WithStatus(Catalogue.State(r["state"])).OrderedBy(Sort(r["type"]));
     }
 
@@ -155,7 +155,7 @@ internal sealed class MangaKakalotSite(Catalogue c) : Site(c, "https://mangakaka
     private string Categories() => $"""
         <div class="panel-category"><p class="pn-category-row-title">CATEGORIES</p><table><tbody><tr>
         <td><a class="ctg-select" href="{CategoryUrl("all")}">ALL</a></td>
-        {Each(C.Genres, g => $"<td><a href=\"{CategoryUrl(g.Nato.ToString(Inv))}\">{E(g.Name)}</a></td>")}
+        {Each(Catalogue.Genres, g => $"<td><a href=\"{CategoryUrl(g.Nato.ToString(Inv))}\">{Escape(g.Name)}</a></td>")}
         </tr></tbody></table></div>
 
         """;
@@ -163,55 +163,55 @@ internal sealed class MangaKakalotSite(Catalogue c) : Site(c, "https://mangakaka
     private string Items(string itemClass, IEnumerable<Title> titles, int page) => $"""
         <div class="truyen-list">
         {Each(titles.PageOf(page), t => $"""
-        <div class="{itemClass}"><a class="list-story-item" href="{Url(t)}" title="{E(t.Name)}"><img src="{Cover(t)}" alt="{E(t.Name)}"></a>
-        <h3><a href="{Url(t)}">{E(t.Name)}</a></h3><a class="list-story-item-wrap-chapter" href="{ChapterUrl(t, t.Chapters.Length)}">Chapter {t.Chapters.Length}</a>
-        <span class="aye_icon">{Grouped(t.Views)}</span><p>{E(t.Description)}</p></div>
+        <div class="{itemClass}"><a class="list-story-item" href="{Url(t)}" title="{Escape(t.Name)}"><img src="{Cover(t)}" alt="{Escape(t.Name)}"></a>
+        <h3><a href="{Url(t)}">{Escape(t.Name)}</a></h3><a class="list-story-item-wrap-chapter" href="{ChapterUrl(t, t.Chapters.Length)}">Chapter {t.Chapters.Length}</a>
+        <span class="aye_icon">{Grouped(t.Views)}</span><p>{Escape(t.Description)}</p></div>
         """)}
         </div>
         """;
 
     private string Detail(Title t) => t == null ? null : Doc(t.Name, $"""
         <div class="manga-info-top">
-        <div class="manga-info-pic"><img src="{Cover(t)}" alt="{E(t.Name)}"></div>
+        <div class="manga-info-pic"><img src="{Cover(t)}" alt="{Escape(t.Name)}"></div>
         <ul class="manga-info-text">
-        <li><h1>{E(t.Name)}</h1></li>
-        <li>Author(s) : {Each(t.Authors, a => $"<a href=\"{Origin}/search/author/{Catalogue.Slug(a)}\">{E(a)}</a>", ", ")}</li>
+        <li><h1>{Escape(t.Name)}</h1></li>
+        <li>Author(s) : {Each(t.Authors, a => $"<a href=\"{Origin}/search/author/{Catalogue.Slug(a)}\">{Escape(a)}</a>", ", ")}</li>
         <li>Status : {(t.Completed ? "Completed" : "Ongoing")}</li>
         <li>Last updated : {t.Added}</li>
         <li>View : {Grouped(t.Views)}</li>
-        <li class="genres">Genres : {Each(t.Genres, g => $"<a href=\"{CategoryUrl(C.Genres.First(x => x.Name == g).Nato.ToString(Inv))}\">{E(g)}</a>", ", ")}</li>
+        <li class="genres">Genres : {Each(t.Genres, g => $"<a href=\"{CategoryUrl(Catalogue.Genres.First(x => x.Name == g).Nato.ToString(Inv))}\">{Escape(g)}</a>", ", ")}</li>
         </ul>
         </div>
-        <div id="noidungm">{E(t.Description)}</div>
+        <div id="noidungm">{Escape(t.Description)}</div>
         <div class="chapter-list">
-        {Each(NewestFirst(t), n => $"<div class=\"row\"><span><a href=\"{ChapterUrl(t, n)}\" title=\"{E(t.Name)} Chapter {n}\">Chapter {n}</a></span><span>{t.Added}</span></div>")}
+        {Each(NewestFirst(t), n => $"<div class=\"row\"><span><a href=\"{ChapterUrl(t, n)}\" title=\"{Escape(t.Name)} Chapter {n}\">Chapter {n}</a></span><span>{t.Added}</span></div>")}
         </div>
         """);
 
     /// <summary>The older reader layout ("vungdoc"), which the adapters try second.</summary>
     private string Chapter(Title t, int n) => t == null || !t.HasChapter(n) ? null : Doc($"{t.Name} Chapter {n}", $"""
-        <div class="breadcrumb"><a href="{Url(t)}">{E(t.Name)}</a></div>
+        <div class="breadcrumb"><a href="{Url(t)}">{Escape(t.Name)}</a></div>
         <div id="vungdoc" class="vung-doc">
-        {Each(Pages(t, n), p => $"<img data-src=\"{Image(t, n, p)}\" alt=\"{E(t.Name)} Chapter {n} page {p}\">")}
+        {Each(Pages(t, n), p => $"<img data-src=\"{Image(t, n, p)}\" alt=\"{Escape(t.Name)} Chapter {n} page {p}\">")}
         </div>
         """);
 }
 
-internal sealed class ReadComicOnlineSite(Catalogue c) : Site(c, "https://readcomiconline.li")
+internal sealed class ReadComicOnlineSite(Catalogue catalogue) : Site(catalogue, "https://readcomiconline.li")
 {
     public override string Render(SiteRequest r)
     {
         var page = r.Int("page", 1);
         return r.Path switch
         {
-            ["ComicList"] => List(C.Titles.OrderedBy("name"), page),
-            ["ComicList", "LatestUpdate" or "MostPopular" or "Newest"] => List(C.Titles.OrderedBy(Sort(r.Path[1])), page),
-            ["Status", var status] when Catalogue.State(status) != null => List(C.Titles.WithStatus(Catalogue.State(status)), page),
-            ["Genre", var genre] => List(C.Titles.InGenre(genre), page),
-            ["Artist", var artist] => List(C.Titles.ByAuthor(artist), page),
-            ["Search", "Comic"] => List(C.Titles.Named(r["keyword"]), page),
-            ["Comic", var slug] => Detail(C.Find(slug)),
-            ["Comic", var slug, var issue] => Issue(C.Find(slug), Num(issue, "Issue-")),
+            ["ComicList"] => List(Catalogue.Titles.OrderedBy("name"), page),
+            ["ComicList", "LatestUpdate" or "MostPopular" or "Newest"] => List(Catalogue.Titles.OrderedBy(Sort(r.Path[1])), page),
+            ["Status", var status] when Catalogue.State(status) != null => List(Catalogue.Titles.WithStatus(Catalogue.State(status)), page),
+            ["Genre", var genre] => List(Catalogue.Titles.InGenre(genre), page),
+            ["Artist", var artist] => List(Catalogue.Titles.ByAuthor(artist), page),
+            ["Search", "Comic"] => List(Catalogue.Titles.Named(r["keyword"]), page),
+            ["Comic", var slug] => Detail(Catalogue.Find(slug)),
+            ["Comic", var slug, var issue] => Issue(Catalogue.Find(slug), Num(issue, "Issue-")),
             _ => null
         };
     }
@@ -222,8 +222,8 @@ internal sealed class ReadComicOnlineSite(Catalogue c) : Site(c, "https://readco
     private string List(IEnumerable<Title> titles, int page) => Doc("Comic list", $"""
         <div class="item-list">
         {Each(titles.PageOf(page), t => $"""
-        <div class="section group list"><div class="col cover"><a href="{Url(t)}"><img src="/img/{t.Slug}/cover.png" alt="{E(t.Name)}"></a></div>
-        <div class="col info"><p><a href="{Url(t)}">{E(t.Name)}</a></p><p>{E(t.Description)}</p></div></div>
+        <div class="section group list"><div class="col cover"><a href="{Url(t)}"><img src="/img/{t.Slug}/cover.png" alt="{Escape(t.Name)}"></a></div>
+        <div class="col info"><p><a href="{Url(t)}">{Escape(t.Name)}</a></p><p>{Escape(t.Description)}</p></div></div>
         """)}
         </div>
         """);
@@ -231,15 +231,15 @@ internal sealed class ReadComicOnlineSite(Catalogue c) : Site(c, "https://readco
     private string Detail(Title t) => t == null ? null : Doc(t.Name, $"""
         <div class="content space-top">
         <div class="section group">
-        <div class="col cover"><img src="/img/{t.Slug}/cover.png" alt="{E(t.Name)}"></div>
-        <div class="col info"><h3>{E(t.Name)}</h3>
-        <p><span>Genres:</span> {Each(t.Genres, g => $"<a href=\"/Genre/{g.Replace(' ', '-')}\">{E(g)}</a>", ", ")}</p>
-        <p><span>Artist:</span> {Each(t.Authors, a => $"<a href=\"/Artist/{Catalogue.Slug(a)}\">{E(a)}</a>", ", ")}</p>
+        <div class="col cover"><img src="/img/{t.Slug}/cover.png" alt="{Escape(t.Name)}"></div>
+        <div class="col info"><h3>{Escape(t.Name)}</h3>
+        <p><span>Genres:</span> {Each(t.Genres, g => $"<a href=\"/Genre/{g.Replace(' ', '-')}\">{Escape(g)}</a>", ", ")}</p>
+        <p><span>Artist:</span> {Each(t.Authors, a => $"<a href=\"/Artist/{Catalogue.Slug(a)}\">{Escape(a)}</a>", ", ")}</p>
         <p><span>Status:</span> {(t.Completed ? "Completed" : "Ongoing")}</p>
         <p><span>Views:</span> {Grouped(t.Views)}</p>
         </div>
         </div>
-        <div class="section group"><p>{E(t.Description)}</p></div>
+        <div class="section group"><p>{Escape(t.Description)}</p></div>
         </div>
         <div class="content space-top">
         <div class="section group"><ul class="list">
@@ -257,21 +257,21 @@ internal sealed class ReadComicOnlineSite(Catalogue c) : Site(c, "https://readco
         """);
 }
 
-internal sealed class NetTruyenSite(Catalogue c) : Site(c, "http://www.nettruyen.com")
+internal sealed class NetTruyenSite(Catalogue catalogue) : Site(catalogue, "http://www.nettruyen.com")
 {
     public override string Render(SiteRequest r)
     {
         var page = r.Int("page", 1);
         return r.Path switch
         {
-            [] => List(C.Titles, page),
-            ["hot"] => List(C.Titles.Where(t => t.Hot), page),
-            ["truyen-full"] => List(C.Titles.WithStatus(true), page),
-            ["tim-truyen"] => List(Search(r, C.Titles), page),
-            ["tim-truyen", var genre] => List(Search(r, C.Titles.InGenre(genre)), page),
+            [] => List(Catalogue.Titles, page),
+            ["hot"] => List(Catalogue.Titles.Where(t => t.Hot), page),
+            ["truyen-full"] => List(Catalogue.Titles.WithStatus(true), page),
+            ["tim-truyen"] => List(Search(r, Catalogue.Titles), page),
+            ["tim-truyen", var genre] => List(Search(r, Catalogue.Titles.InGenre(genre)), page),
             ["tim-truyen-nang-cao"] => List(Advanced(r), page),
-            ["truyen-tranh", var slug] => Detail(C.Find(slug)),
-            ["truyen-tranh", var slug, var ch] => Chapter(C.Find(slug), Num(ch, "chap-")),
+            ["truyen-tranh", var slug] => Detail(Catalogue.Find(slug)),
+            ["truyen-tranh", var slug, var ch] => Chapter(Catalogue.Find(slug), Num(ch, "chap-")),
             _ => null
         };
     }
@@ -300,14 +300,14 @@ internal sealed class NetTruyenSite(Catalogue c) : Site(c, "http://www.nettruyen
     /// <summary>tim-truyen-nang-cao?genres=1,3&amp;notgenres=2&amp;gender=-1&amp;status=-1&amp;minchapter=0&amp;sort=0</summary>
     private IEnumerable<Title> Advanced(SiteRequest r)
     {
-        IEnumerable<Title> titles = C.Titles;
+        IEnumerable<Title> titles = Catalogue.Titles;
         foreach (var id in Ids(r["genres"]))
         {
-            titles = titles.InGenre(C.Genres.FirstOrDefault(g => g.Nettruyen == id)?.Name);
+            titles = titles.InGenre(Catalogue.Genres.FirstOrDefault(g => g.Nettruyen == id)?.Name);
         }
         foreach (var id in Ids(r["notgenres"]))
         {
-            titles = titles.NotInGenre(C.Genres.FirstOrDefault(g => g.Nettruyen == id)?.Name);
+            titles = titles.NotInGenre(Catalogue.Genres.FirstOrDefault(g => g.Nettruyen == id)?.Name);
         }
         var minChapter = r.Int("minchapter", 0);
         return titles.Where(t => t.Chapters.Length >= minChapter)
@@ -326,7 +326,7 @@ internal sealed class NetTruyenSite(Catalogue c) : Site(c, "http://www.nettruyen
     private string Page(string title, string body) => Doc(title, $"""
         <header class="header"><div class="container"><ul class="nav main-menu"><li class="dropdown"><a class="dropdown-toggle" href="{Origin}/tim-truyen">Thể loại</a>
         <ul class="dropdown-menu megamenu"><li><div class="clearfix"><div class="col-sm-3"><ul class="nav">
-        {Each(C.Genres, g => $"<li><a href=\"{GenreUrl(g.Name)}\" title=\"{E(g.Name)}\" data-title=\"Truyện thể loại {E(g.Name)}\">{E(g.Name)}</a></li>")}
+        {Each(Catalogue.Genres, g => $"<li><a href=\"{GenreUrl(g.Name)}\" title=\"{Escape(g.Name)}\" data-title=\"Truyện thể loại {Escape(g.Name)}\">{Escape(g.Name)}</a></li>")}
         </ul></div></div></li></ul></li></ul></div></header>
         {body}
         """);
@@ -334,28 +334,28 @@ internal sealed class NetTruyenSite(Catalogue c) : Site(c, "http://www.nettruyen
     private string List(IEnumerable<Title> titles, int page) => Page("Truyện tranh", $"""
         <div class="items"><div class="row">
         {Each(titles.PageOf(page), t => $"""
-        <div class="item"><figure class="clearfix"><div class="image"><a href="{Url(t)}" title="{E(t.Name)}"><img data-original="{Cover(t)}" alt="{E(t.Name)}"></a>{(t.Hot ? "<span class=\"icon icon-hot\"></span>" : "")}</div>
-        <figcaption><h3><a class="jtip" href="{Url(t)}">{E(t.Name)}</a></h3><ul><li class="chapter"><a href="{ChapterUrl(t, t.Chapters.Length)}">Chapter {t.Chapters.Length}</a></li></ul></figcaption></figure>
-        <div class="box_tootip"><div class="box_li"><div class="title">{E(t.Name)}</div><div class="clearfix"><div class="box_img"><a href="{Url(t)}"><img data-original="{Cover(t)}" alt="{E(t.Name)}"></a></div>
-        <div class="message_main"><p><label>Thể loại:</label>{E(string.Join(", ", t.Genres))}</p><p><label>Tình trạng:</label>{Status(t)}</p><p><label>Lượt xem:</label>{Grouped(t.Views, '.')}</p></div></div>
-        <div class="box_text">{E(t.Description)}</div></div></div></div>
+        <div class="item"><figure class="clearfix"><div class="image"><a href="{Url(t)}" title="{Escape(t.Name)}"><img data-original="{Cover(t)}" alt="{Escape(t.Name)}"></a>{(t.Hot ? "<span class=\"icon icon-hot\"></span>" : "")}</div>
+        <figcaption><h3><a class="jtip" href="{Url(t)}">{Escape(t.Name)}</a></h3><ul><li class="chapter"><a href="{ChapterUrl(t, t.Chapters.Length)}">Chapter {t.Chapters.Length}</a></li></ul></figcaption></figure>
+        <div class="box_tootip"><div class="box_li"><div class="title">{Escape(t.Name)}</div><div class="clearfix"><div class="box_img"><a href="{Url(t)}"><img data-original="{Cover(t)}" alt="{Escape(t.Name)}"></a></div>
+        <div class="message_main"><p><label>Thể loại:</label>{Escape(string.Join(", ", t.Genres))}</p><p><label>Tình trạng:</label>{Status(t)}</p><p><label>Lượt xem:</label>{Grouped(t.Views, '.')}</p></div></div>
+        <div class="box_text">{Escape(t.Description)}</div></div></div></div>
         """)}
         </div></div>
         """);
 
     private string Detail(Title t) => t == null ? null : Page(t.Name, $"""
         <article id="item-detail">
-        <h1 class="title-detail">{E(t.Name)}</h1>
+        <h1 class="title-detail">{Escape(t.Name)}</h1>
         <div class="detail-info"><div class="row">
-        <div class="col-xs-4 col-image"><img src="{Cover(t)}" alt="{E(t.Name)}"></div>
+        <div class="col-xs-4 col-image"><img src="{Cover(t)}" alt="{Escape(t.Name)}"></div>
         <div class="col-xs-8 col-info"><ul class="list-info">
-        <li class="author row"><p class="name col-xs-4">Tác giả</p><p class="col-xs-8">{Each(t.Authors, a => $"<a href=\"{Origin}/tim-truyen?tac-gia={Catalogue.Slug(a)}\">{E(a)}</a>", " - ")}</p></li>
+        <li class="author row"><p class="name col-xs-4">Tác giả</p><p class="col-xs-8">{Each(t.Authors, a => $"<a href=\"{Origin}/tim-truyen?tac-gia={Catalogue.Slug(a)}\">{Escape(a)}</a>", " - ")}</p></li>
         <li class="status row"><p class="name col-xs-4">Tình trạng</p><p class="col-xs-8">{Status(t)}</p></li>
-        <li class="kind row"><p class="name col-xs-4">Thể loại</p><p class="col-xs-8">{Each(t.Genres, g => $"<a href=\"{GenreUrl(g)}\">{E(g)}</a>", " - ")}</p></li>
+        <li class="kind row"><p class="name col-xs-4">Thể loại</p><p class="col-xs-8">{Each(t.Genres, g => $"<a href=\"{GenreUrl(g)}\">{Escape(g)}</a>", " - ")}</p></li>
         <li class="row"><p class="name col-xs-4">Lượt xem</p><p class="col-xs-8">{Grouped(t.Views, '.')}</p></li>
         </ul></div>
         </div></div>
-        <div class="detail-content"><h3 class="list-title">Nội dung</h3><p>{E(t.Description)}</p></div>
+        <div class="detail-content"><h3 class="list-title">Nội dung</h3><p>{Escape(t.Description)}</p></div>
         <div class="list-chapter" id="nt_listchapter"><h2 class="list-title">Danh sách chương</h2><nav><ul>
         <li class="row heading"><div class="col-xs-5 no-wrap">Số chương</div><div class="col-xs-4 no-wrap text-center">Cập nhật</div></li>
         {Each(NewestFirst(t), n => $"<li class=\"row\"><div class=\"col-xs-5 chapter\"><a href=\"{ChapterUrl(t, n)}\">Chapter {n}</a></div><div class=\"col-xs-4 text-center no-wrap small\">{t.Added}</div></li>")}
@@ -365,33 +365,33 @@ internal sealed class NetTruyenSite(Catalogue c) : Site(c, "http://www.nettruyen
 
     private string Chapter(Title t, int n) => t == null || !t.HasChapter(n) ? null : Page($"{t.Name} Chapter {n}", $"""
         <div class="reading-detail box_doc">
-        {Each(Pages(t, n), p => $"<div id=\"page_{p}\" class=\"page-chapter\"><img alt=\"{E(t.Name)} Chapter {n} trang {p}\" src=\"{Image(t, n, p)}\"></div>")}
+        {Each(Pages(t, n), p => $"<div id=\"page_{p}\" class=\"page-chapter\"><img alt=\"{Escape(t.Name)} Chapter {n} trang {p}\" src=\"{Image(t, n, p)}\"></div>")}
         </div>
         """);
 }
 
-internal sealed class TruyenVNSite(Catalogue c) : Site(c, "https://truyenvn.com")
+internal sealed class TruyenVNSite(Catalogue catalogue) : Site(catalogue, "https://truyenvn.com")
 {
     public override string Render(SiteRequest r)
     {
         if (r.Path is ["truyen-tranh", var slug])
         {
-            return Detail(C.Find(slug));
+            return Detail(Catalogue.Find(slug));
         }
         if (r.Path is ["truyen-tranh", var s, var ch])
         {
-            return Chapter(C.Find(s), Num(ch, "chuong-"));
+            return Chapter(Catalogue.Find(s), Num(ch, "chuong-"));
         }
         // List addresses may end in "/page/N" before the query.
         var page = r.Path is [.., "page", var p] ? Num(p) : 1;
         var path = r.Path is [.., "page", _] ? r.Path[..^2] : r.Path;
         return path switch
         {
-            [] => List(r.Query.ContainsKey("s") ? C.Titles.Named(r["s"]) : C.Titles, page),
-            ["danh-sach-truyen"] => List(C.Titles.OrderedBy(Sort(r["m_orderby"])), page),
-            ["truyen-hoan-thanh"] => List(C.Titles.WithStatus(true), page),
-            ["the-loai", var genre] => List(C.Titles.InGenre(genre), page),
-            ["tac-gia", var author] => List(C.Titles.ByAuthor(author), page),
+            [] => List(r.Query.ContainsKey("s") ? Catalogue.Titles.Named(r["s"]) : Catalogue.Titles, page),
+            ["danh-sach-truyen"] => List(Catalogue.Titles.OrderedBy(Sort(r["m_orderby"])), page),
+            ["truyen-hoan-thanh"] => List(Catalogue.Titles.WithStatus(true), page),
+            ["the-loai", var genre] => List(Catalogue.Titles.InGenre(genre), page),
+            ["tac-gia", var author] => List(Catalogue.Titles.ByAuthor(author), page),
             _ => null
         };
     }
@@ -403,25 +403,25 @@ internal sealed class TruyenVNSite(Catalogue c) : Site(c, "https://truyenvn.com"
     private string List(IEnumerable<Title> titles, int page) => page < 1 ? null : Doc("Danh sách truyện", $"""
         <div class="page-content-listing"><div class="row">
         {Each(titles.PageOf(page), t => $"""
-        <div class="page-listing-item"><div class="page-item-detail"><div class="item-thumb"><a href="{Url(t)}" title="{E(t.Name)}"><img data-src="{Cover(t)}" alt="{E(t.Name)}"></a>{(t.Hot ? "<span class=\"hot\">HOT</span>" : "")}</div>
-        <div class="item-summary"><div class="post-title"><h3><a href="{Url(t)}">{E(t.Name)}</a></h3></div><div class="list-chapter"><span class="chapter"><a href="{ChapterUrl(t, t.Chapters.Length)}">Chương {t.Chapters.Length}</a></span></div></div></div></div>
+        <div class="page-listing-item"><div class="page-item-detail"><div class="item-thumb"><a href="{Url(t)}" title="{Escape(t.Name)}"><img data-src="{Cover(t)}" alt="{Escape(t.Name)}"></a>{(t.Hot ? "<span class=\"hot\">HOT</span>" : "")}</div>
+        <div class="item-summary"><div class="post-title"><h3><a href="{Url(t)}">{Escape(t.Name)}</a></h3></div><div class="list-chapter"><span class="chapter"><a href="{ChapterUrl(t, t.Chapters.Length)}">Chương {t.Chapters.Length}</a></span></div></div></div></div>
         """)}
         </div></div>
         <div class="sidebar"><h4>Thể loại</h4><ul class="genres">
-        {Each(C.Genres, g => $"<li><a href=\"{GenreUrl(g.Name)}\">{E(g.Name)}</a></li>")}
+        {Each(Catalogue.Genres, g => $"<li><a href=\"{GenreUrl(g.Name)}\">{Escape(g.Name)}</a></li>")}
         </ul></div>
         """);
 
     private string Detail(Title t) => t == null ? null : Doc(t.Name, $"""
-        <div class="post-title"><h1>{E(t.Name)}</h1></div>
-        <div class="summary_image"><a href="{Url(t)}"><img data-src="{Cover(t)}" alt="{E(t.Name)}"></a></div>
+        <div class="post-title"><h1>{Escape(t.Name)}</h1></div>
+        <div class="summary_image"><a href="{Url(t)}"><img data-src="{Cover(t)}" alt="{Escape(t.Name)}"></a></div>
         <div class="summary_content">
-        <div class="post-content_item"><div class="summary-heading"><h5>Tác giả</h5></div><div class="summary-content"><div class="author-content">{Each(t.Authors, a => $"<a href=\"{Origin}/tac-gia/{Catalogue.Slug(a)}\">{E(a)}</a>", ", ")}</div></div></div>
-        <div class="post-content_item"><div class="summary-heading"><h5>Thể loại</h5></div><div class="summary-content"><div class="genres-content">{Each(t.Genres, g => $"<a href=\"{GenreUrl(g)}\">{E(g)}</a>", ", ")}</div></div></div>
+        <div class="post-content_item"><div class="summary-heading"><h5>Tác giả</h5></div><div class="summary-content"><div class="author-content">{Each(t.Authors, a => $"<a href=\"{Origin}/tac-gia/{Catalogue.Slug(a)}\">{Escape(a)}</a>", ", ")}</div></div></div>
+        <div class="post-content_item"><div class="summary-heading"><h5>Thể loại</h5></div><div class="summary-content"><div class="genres-content">{Each(t.Genres, g => $"<a href=\"{GenreUrl(g)}\">{Escape(g)}</a>", ", ")}</div></div></div>
         <div class="post-status"><div class="post-content_item"><div class="summary-heading"><h5>Trạng thái</h5></div><div class="summary-content">{(t.Completed ? "Hoàn thành" : "Đang tiến hành")}</div></div></div>
         <div class="post-views">{Grouped(t.Views, '.')} lượt xem</div>
         </div>
-        <div class="description-summary"><div class="summary__content"><p>{E(t.Description)}</p></div></div>
+        <div class="description-summary"><div class="summary__content"><p>{Escape(t.Description)}</p></div></div>
         <ul class="main version-chap">
         {Each(NewestFirst(t), n => $"<li class=\"wp-manga-chapter\"><a href=\"{ChapterUrl(t, n)}\">Chương {n}</a><span class=\"chapter-release-date\">{t.Added}</span></li>")}
         </ul>
@@ -434,7 +434,7 @@ internal sealed class TruyenVNSite(Catalogue c) : Site(c, "https://truyenvn.com"
         """);
 }
 
-internal sealed class MangaReaderSite(Catalogue c) : Site(c, "https://www.mangareader.net")
+internal sealed class MangaReaderSite(Catalogue catalogue) : Site(catalogue, "https://www.mangareader.net")
 {
     /// <summary>The site's list offsets step by 30 a page; offset / 30 is the stand-in's page.</summary>
     private const int Step = 30;
@@ -445,9 +445,9 @@ internal sealed class MangaReaderSite(Catalogue c) : Site(c, "https://www.mangar
         ["popular", var x] => Num(x) >= 0 ? List(null, Num(x)) : List(x, 0),
         ["popular", var genre, var offset] => List(genre, Num(offset)),
         ["search"] => Search(r),
-        [var slug] => Detail(C.Find(slug)),
-        [var slug, var ch] => ChapterPage(C.Find(slug), Num(ch), 1),
-        [var slug, var ch, var p] => ChapterPage(C.Find(slug), Num(ch), Num(p)),
+        [var slug] => Detail(Catalogue.Find(slug)),
+        [var slug, var ch] => ChapterPage(Catalogue.Find(slug), Num(ch), 1),
+        [var slug, var ch, var p] => ChapterPage(Catalogue.Find(slug), Num(ch), Num(p)),
         _ => null
     };
 
@@ -462,13 +462,13 @@ internal sealed class MangaReaderSite(Catalogue c) : Site(c, "https://www.mangar
         {
             return null;
         }
-        var titles = (genre == null ? C.Titles : C.Titles.InGenre(genre)).OrderedBy("views");
+        var titles = (genre == null ? Catalogue.Titles : Catalogue.Titles.InGenre(genre)).OrderedBy("views");
         return Doc("Popular", $"""
             <div id="ares">
-            {Each(titles.PageOf(offset / Step + 1), t => $"<div class=\"d39\"><div class=\"d40\"><a href=\"{Url(t)}\">{E(t.Name)}</a></div><div class=\"d41\" data-src=\"{Thumb(t)}\"></div><div class=\"d42\">{E(string.Join(", ", t.Genres))}</div></div>")}
+            {Each(titles.PageOf(offset / Step + 1), t => $"<div class=\"d39\"><div class=\"d40\"><a href=\"{Url(t)}\">{Escape(t.Name)}</a></div><div class=\"d41\" data-src=\"{Thumb(t)}\"></div><div class=\"d42\">{Escape(string.Join(", ", t.Genres))}</div></div>")}
             </div>
             <ul class="d50">
-            {Each(C.Genres, g => $"<li><a href=\"/popular/{Catalogue.Slug(g.Name)}\">{E(g.Name)}</a></li>")}
+            {Each(Catalogue.Genres, g => $"<li><a href=\"/popular/{Catalogue.Slug(g.Name)}\">{Escape(g.Name)}</a></li>")}
             </ul>
             """);
     }
@@ -479,32 +479,32 @@ internal sealed class MangaReaderSite(Catalogue c) : Site(c, "https://www.mangar
     /// </summary>
     private string Search(SiteRequest r)
     {
-        var titles = C.Titles.Named(r.Query.ContainsKey("w") ? r["w"] : r["nsearch"]).WithStatus(Catalogue.State(r["status"]));
+        var titles = Catalogue.Titles.Named(r.Query.ContainsKey("w") ? r["w"] : r["nsearch"]).WithStatus(Catalogue.State(r["status"]));
         var digits = r["genre"];
         for (var i = 0; i < digits.Length; i++)
         {
-            var genre = C.Genres.FirstOrDefault(g => g.Reader == i)?.Name;
+            var genre = Catalogue.Genres.FirstOrDefault(g => g.Reader == i)?.Name;
             titles = digits[i] == '1' ? titles.InGenre(genre) : digits[i] == '2' ? titles.NotInGenre(genre) : titles;
         }
         var offset = r.Int("p", 0);
         return offset < 0 ? null : Doc("Search", $"""
             <div class="d52">
-            {Each(titles.OrderedBy(Sort(r["order"])).PageOf(offset / Step + 1), t => $"<div class=\"d54\"><div class=\"d56\" data-src=\"{Thumb(t)}\"></div><div class=\"d57\"><a href=\"{Url(t)}\">{E(t.Name)}</a></div><div class=\"d58\">{t.Chapters.Length} chapters</div></div>")}
+            {Each(titles.OrderedBy(Sort(r["order"])).PageOf(offset / Step + 1), t => $"<div class=\"d54\"><div class=\"d56\" data-src=\"{Thumb(t)}\"></div><div class=\"d57\"><a href=\"{Url(t)}\">{Escape(t.Name)}</a></div><div class=\"d58\">{t.Chapters.Length} chapters</div></div>")}
             </div>
             """);
     }
 
     /// <summary>Its chapter table lists the oldest chapter first.</summary>
     private string Detail(Title t) => t == null ? null : Doc(t.Name, $"""
-        <div class="d37"><div class="d38"><img src="{Cover(t)}" alt="{E(t.Name)}"></div>
+        <div class="d37"><div class="d38"><img src="{Cover(t)}" alt="{Escape(t.Name)}"></div>
         <table class="d41">
-        <tr><td>Name :</td><td><span class="name">{E(t.Name)}</span></td></tr>
+        <tr><td>Name :</td><td><span class="name">{Escape(t.Name)}</span></td></tr>
         <tr><td>Year of Release :</td><td>{t.Added[..4]}</td></tr>
         <tr><td>Status :</td><td>{(t.Completed ? "Completed" : "Ongoing")}</td></tr>
-        <tr><td>Author :</td><td>{E(string.Join(", ", t.Authors))}</td></tr>
-        <tr><td>Genre :</td><td>{Each(t.Genres, g => $"<a href=\"/popular/{Catalogue.Slug(g)}\">{E(g)}</a>", " ")}</td></tr>
+        <tr><td>Author :</td><td>{Escape(string.Join(", ", t.Authors))}</td></tr>
+        <tr><td>Genre :</td><td>{Each(t.Genres, g => $"<a href=\"/popular/{Catalogue.Slug(g)}\">{Escape(g)}</a>", " ")}</td></tr>
         </table></div>
-        <div class="d46"><p>{E(t.Description)}</p></div>
+        <div class="d46"><p>{Escape(t.Description)}</p></div>
         <table class="d48">
         <tr><th>Chapter Name</th><th>Date Added</th></tr>
         {Each(Enumerable.Range(1, t.Chapters.Length), n => $"<tr><td><a href=\"{Url(t)}/{n}\">Chapter {n}</a></td><td>{t.Added}</td></tr>")}
@@ -525,9 +525,9 @@ internal sealed class MangaReaderSite(Catalogue c) : Site(c, "https://www.mangar
             sa = false
         };
         return Doc($"{t.Name} {n} - Page {page}", $"""
-            <h1>{E(t.Name)} {n}</h1>
+            <h1>{Escape(t.Name)} {n}</h1>
             <select id="pageMenu" name="pageMenu">{Each(Pages(t, n), p => $"<option value=\"{Url(t)}/{n}/{p}\"{(p == page ? " selected=\"selected\"" : "")}>{p}</option>", "")}</select> of {t.Chapters[n - 1]}
-            <div id="imgholder"><a href="{Url(t)}/{n}/{page + 1}"><img id="ci" width="40" height="60" src="{mj.im.First(i => i.c).u}" alt="{E(t.Name)} {n} - Page {page}"></a></div>
+            <div id="imgholder"><a href="{Url(t)}/{n}/{page + 1}"><img id="ci" width="40" height="60" src="{mj.im.First(i => i.c).u}" alt="{Escape(t.Name)} {n} - Page {page}"></a></div>
             <script>document["mj"] = {JsonSerializer.Serialize(mj)}</script>
             """);
     }

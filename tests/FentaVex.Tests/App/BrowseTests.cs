@@ -13,7 +13,7 @@ using Xamarin.Forms;
 
 namespace FentaVex.Tests.App;
 
-/// <summary>Jobs 2 to 9: the menu, Discover's lists, website switch, search and filters.</summary>
+/// <summary>The menu, Discover's lists, website switch, search and filters.</summary>
 public class BrowseTests(SitesFixture sites) : AppTest(sites)
 {
     private DiscoverPageViewModel Discover => Shown<DiscoverPageViewModel>();

@@ -10,7 +10,7 @@ using FentaVex.Tests.Core;
 
 namespace FentaVex.Tests.App;
 
-/// <summary>Jobs 10 to 13 and 15: manga details, bookmarks and their sync, chapter list, history.</summary>
+/// <summary>Manga details, bookmarks and their sync, chapter list, history.</summary>
 public class MangaTests(SitesFixture sites) : AppTest(sites)
 {
     [Fact]

@@ -15,7 +15,7 @@ using Xamarin.Forms;
 
 namespace FentaVex.Tests.App;
 
-/// <summary>Jobs 14, 16 and 17: reading, downloading, reading downloaded chapters.</summary>
+/// <summary>Reading, downloading, reading downloaded chapters.</summary>
 public class ReadTests(SitesFixture sites) : AppTest(sites)
 {
     private ReadMangaPageViewModel Reader => Shown<ReadMangaPageViewModel>();

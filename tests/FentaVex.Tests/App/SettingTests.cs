@@ -12,7 +12,7 @@ using Xamarin.Forms;
 
 namespace FentaVex.Tests.App;
 
-/// <summary>Jobs 18 to 20: settings and language, web view, ads page.</summary>
+/// <summary>Settings and language, web view, ads page.</summary>
 public class SettingTests(SitesFixture sites) : AppTest(sites)
 {
     private async Task<SettingPageViewModel> OpenSettings()

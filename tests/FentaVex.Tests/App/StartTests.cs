@@ -11,7 +11,7 @@ using Xamarin.Forms;
 
 namespace FentaVex.Tests.App;
 
-/// <summary>Jobs 1 and 21: the start, and the app going to sleep.</summary>
+/// <summary>The start, and the app going to sleep.</summary>
 public class StartTests(SitesFixture sites) : AppTest(sites)
 {
     [Fact]

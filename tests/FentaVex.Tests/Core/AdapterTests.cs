@@ -10,7 +10,7 @@ using FentaVex.Core.Remote;
 
 namespace FentaVex.Tests.Core;
 
-/// <summary>Job 22: each site adapter reading the sites stand-in's pages.</summary>
+/// <summary>Each site adapter reading the sites stand-in's pages.</summary>
 public class AdapterTests : IClassFixture<SitesFixture>
 {
     // A completed, hot title of the stand-in's catalogue: Action, Fantasy; by Mara Quill, who
@@ -114,20 +114,20 @@ public class AdapterTests : IClassFixture<SitesFixture>
     public async Task A_chapter_gives_its_image_addresses_which_download(string name)
     {
         var (site, manga) = await IronLotusOn(name);
-        var chapter = manga.Chapters[0].Url;
+        var chapterUrl = manga.Chapters[0].Url;
 
-        var urls = await site.GetListImageUrlAsync(chapter);
+        var urls = await site.GetListImageUrlAsync(chapterUrl);
 
         Assert.Equal(3, urls.Distinct().Count());
         // The single-page way (MangaReader's own; the others count the list) gives the same.
-        Assert.Equal(3, await site.GetImageCountAsync(chapter));
+        Assert.Equal(3, await site.GetImageCountAsync(chapterUrl));
         for (var i = 1; i <= urls.Count; i++)
         {
-            Assert.Equal(urls[i - 1], await site.GetChapterImageUrl(chapter, i));
+            Assert.Equal(urls[i - 1], await site.GetChapterImageUrl(chapterUrl, i));
         }
         foreach (var url in urls)
         {
-            Assert.Equal(PngSignature, (await HttpClientHelper.GetImageAsync(url)).Take(8));
+            Assert.Equal(PngSignature, (await HttpClientHelper.GetImageAsync(url)).Take(PngSignature.Length));
         }
     }
 

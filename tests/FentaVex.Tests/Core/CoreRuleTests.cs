@@ -16,7 +16,7 @@ using HtmlAgilityPack;
 
 namespace FentaVex.Tests.Core;
 
-/// <summary>Jobs 22 and 23: Core rules that need no site.</summary>
+/// <summary>Core rules that need no site.</summary>
 public class CoreRuleTests
 {
     /// <summary>
